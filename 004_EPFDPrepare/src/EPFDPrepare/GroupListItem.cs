@@ -1,0 +1,10 @@
+namespace EPFDPrepare
+{
+	/// <summary>
+	/// Holds only a group number for listing.
+	/// </summary>
+	public class GroupListItem
+	{
+		public int GroupID { get; set; }
+	}
+}
