@@ -39,7 +39,7 @@ namespace Dbax32wrapper
                         }
                     }
                 }
-                catch (Exception e) { message = "Error updating non_geo table - " + e.Message + "."; }
+                catch (Exception e) { message = "Error updating grp table - " + e.Message + "."; }
 
                 if (DB.State != ConnectionState.Closed) { DB.Close(); }
             }
