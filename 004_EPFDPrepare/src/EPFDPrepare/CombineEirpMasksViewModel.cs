@@ -104,20 +104,20 @@ namespace EPFDPrepare
             // compared with the best one found so far and the last yielded is the nearest.
             // Example: latitudes 0, 10, 20 with 12 selected yield 0, then 10 (2 < 12), and 20 is
             // rejected (8 > 2), leaving 10.
-            foreach (EirpLat eirpLat in mask.XML.eirp_mask_es.ByLatitude.Where(lt =>
-                double.IsNaN(lat) || Math.Abs(lt.Latitude - SelectedLatitude) < Math.Abs(lat - SelectedLatitude)))
+            foreach (EirpLat eirpLat in mask.XML.eirp_mask_es.by_a.Where(lt =>
+                double.IsNaN(lat) || Math.Abs(lt.a - SelectedLatitude) < Math.Abs(lat - SelectedLatitude)))
             {
-                lat = eirpLat.Latitude;
+                lat = eirpLat.a;
             }
 
-            // The index found in LatTable is used to index ByLatitude, so both lists must stay in
+            // The index found in LatTable is used to index by_a, so both lists must stay in
             // the same order.
             int nearestLatitudeIndex = mask.XML.eirp_mask_es.LatTable.FindNearestIndex(lat);
 
             var values = new ChartValues<Point>();
             // Sorted by off-axis angle because the staircase step compares each point with the one
             // before it.
-            var cleanList = mask.XML.eirp_mask_es.ByLatitude[nearestLatitudeIndex].Points.Select(ad => new Point(ad.OffAxis, ad.Value)).ToList().OrderBy(r => r.X).ToList();
+            var cleanList = mask.XML.eirp_mask_es.by_a[nearestLatitudeIndex].eirp.Select(ad => new Point(ad.d, ad.Value)).ToList().OrderBy(r => r.X).ToList();
             Point current = default(Point);
             foreach (var element in cleanList)
             {
@@ -233,7 +233,7 @@ namespace EPFDPrepare
 
             try
             {
-                _currentMask = MaskUtils.MaskUtils.ReadEirpEsMaskFile(fileDialogViewModel.FileName);
+                _currentMask = MaskUtils.MaskUtils.ReadEiepEsMaskFile(fileDialogViewModel.FileName);
             }
             catch (Exception e)
             {
@@ -258,11 +258,11 @@ namespace EPFDPrepare
             }
             _maskFile = fileDialogViewModel.FileName;
 
-            foreach (EirpLat eirpLat in _currentMask.XML.eirp_mask_es.ByLatitude)
+            foreach (EirpLat eirpLat in _currentMask.XML.eirp_mask_es.by_a)
             {
                 // The range widens to cover every added mask. NaN means no mask yet.
-                MinLatitude = double.IsNaN(MinLatitude) ? eirpLat.Latitude : Math.Min(MinLatitude, eirpLat.Latitude);
-                MaxLatitude = double.IsNaN(MaxLatitude) ? eirpLat.Latitude : Math.Max(MaxLatitude, eirpLat.Latitude);
+                MinLatitude = double.IsNaN(MinLatitude) ? eirpLat.a : Math.Min(MinLatitude, eirpLat.a);
+                MaxLatitude = double.IsNaN(MaxLatitude) ? eirpLat.a : Math.Max(MaxLatitude, eirpLat.a);
             }
             // Selects the highest latitude, which also replots.
             SelectedLatitude = MaxLatitude;
@@ -275,40 +275,40 @@ namespace EPFDPrepare
             }
             else
             {
-                foreach (var lt in _currentMask.XML.eirp_mask_es.ByLatitude)
+                foreach (var lt in _currentMask.XML.eirp_mask_es.by_a)
                 {
                     // A latitude missing from the combined mask is appended to both LatTable and
-                    // ByLatitude, keeping them aligned for index lookups.
-                    if (!_combinedMask.XML.eirp_mask_es.LatTable.table.Contains(lt.Latitude))
+                    // by_a, keeping them aligned for index lookups.
+                    if (!_combinedMask.XML.eirp_mask_es.LatTable.table.Contains(lt.a))
                     {
                         //Merge latitude masks
-                        _combinedMask.XML.eirp_mask_es.LatTable.table.Add(lt.Latitude);
-                        EirpLat toAdd = _currentMask.XML.eirp_mask_es.ByLatitude.First(r => r.Latitude == lt.Latitude);
-                        _combinedMask.XML.eirp_mask_es.ByLatitude.Add(toAdd);
+                        _combinedMask.XML.eirp_mask_es.LatTable.table.Add(lt.a);
+                        EirpLat toAdd = _currentMask.XML.eirp_mask_es.by_a.First(r => r.a == lt.a);
+                        _combinedMask.XML.eirp_mask_es.by_a.Add(toAdd);
                     }
                     else
                     {
                         //Take the biggest values
-                        int curInd = _currentMask.XML.eirp_mask_es.LatTable.FindNearestIndex(lt.Latitude);
-                        int comInd = _combinedMask.XML.eirp_mask_es.LatTable.FindNearestIndex(lt.Latitude);
+                        int curInd = _currentMask.XML.eirp_mask_es.LatTable.FindNearestIndex(lt.a);
+                        int comInd = _combinedMask.XML.eirp_mask_es.LatTable.FindNearestIndex(lt.a);
 
-                        List<EirpOffAxis> tcur = _currentMask.XML.eirp_mask_es.ByLatitude[curInd].Points;
-                        List<EirpOffAxis> tcom = _combinedMask.XML.eirp_mask_es.ByLatitude[comInd].Points;
+                        List<EirpOffAxis> tcur = _currentMask.XML.eirp_mask_es.by_a[curInd].eirp;
+                        List<EirpOffAxis> tcom = _combinedMask.XML.eirp_mask_es.by_a[comInd].eirp;
 
                         // First pass: each point of the new mask raises the matching combined
                         // point. When no combined point has that angle, the point is added only if
                         // it exceeds the combined mask's value there.
                         foreach (EirpOffAxis point in tcur)
                         {
-                            EirpOffAxis sourcePoint = tcom.FirstOrDefault(r => r.OffAxis == point.OffAxis);
+                            EirpOffAxis sourcePoint = tcom.FirstOrDefault(r => r.d == point.d);
                             if (sourcePoint == null)
                             {
-                                double cv = _combinedMask.GetEIRP(lt.Latitude, point.OffAxis);
+                                double cv = _combinedMask.GetEIRP(lt.a, point.d);
                                 if (point.Value > cv)
                                 {
                                     tcom.Add(new EirpOffAxis
                                     {
-                                        OffAxis = point.OffAxis,
+                                        d = point.d,
                                         Value = point.Value
                                     });
                                 }
@@ -326,10 +326,10 @@ namespace EPFDPrepare
                         // pass have a match in tcur and are skipped.
                         foreach (EirpOffAxis point in tcom)
                         {
-                            EirpOffAxis sourcePoint = tcur.FirstOrDefault(r => r.OffAxis == point.OffAxis);
+                            EirpOffAxis sourcePoint = tcur.FirstOrDefault(r => r.d == point.d);
                             if (sourcePoint == null)
                             {
-                                double cv = _currentMask.GetEIRP(lt.Latitude, point.OffAxis);
+                                double cv = _currentMask.GetEIRP(lt.a, point.d);
                                 if (cv > point.Value)
                                 {
                                     point.Value = cv;

@@ -6,6 +6,7 @@ using System.Data;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using Dbax32wrapper;
 
 namespace EPFDPrepare
 {

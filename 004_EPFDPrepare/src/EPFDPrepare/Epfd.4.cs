@@ -1,7 +1,6 @@
 #nullable disable
 using ExtensionMethods;
-using MaterialDesignExtensions.Controls;
-using MaterialDesignThemes.Wpf;
+using Dbax32wrapper;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using System;
@@ -139,7 +138,7 @@ namespace EPFDPrepare
             // source/target field list
             Dictionary<String, String> stf = SelectDBFieldsv10;
             // source database VERSION
-            String ver = DB.GetVersionDB(source);
+            decimal ver = DB.GetVersionDB(source);
             // import notice level tables
             foreach (var table in EPFDTables_Notice_Level)
             {
@@ -471,7 +470,7 @@ namespace EPFDPrepare
                             if (System.IO.File.Exists(tempMask))
                                 System.IO.File.Delete(tempMask);
                             var dbw_rs = EPFD_Masks_Wrapper(ntc_id, mask_id, File, tempMask, MaskOperation.Extract);
-                            if (dbw_rs != stEpfdStatus.EPFD_OK)
+                            if (dbw_rs != stEpfdStatus.EPFD_OKAY)
                             {
                                 ShowMaskError(dbw_rs, String.Format("Error extracting mask with Mask_id={0} of ntc_id={1}", mask_id, ntc_id));
                                 messages.Add(new ValErrorItem("Fatal Error", String.Format("Mask_id {0}: Error extracting mask", mask_id)));

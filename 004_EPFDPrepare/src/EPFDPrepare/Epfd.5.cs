@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Xml;
+using Dbax32wrapper;
 
 
 namespace EPFDPrepare
@@ -485,21 +486,13 @@ namespace EPFDPrepare
       bool isNative = ntcResult != null && ntcResult.Any() && ntcResult.First().Field<string>("ntf_rsn").Equals("N");
       foreach (ScenarioEdit scenario in LoadScenarios(file, working_ntc_id))
       {
-        Epfd.fi scenarioScope = new Epfd.fi();
-        scenarioScope.s = scenario;
         // Downlink scenario ranges are tagged "E" and uplink ranges "R", so the same emi_rcp
         // direction filters apply as for groups.
-        foreach (var band in scenarioScope.s.DownFreqRanges.Select(r => new aa<string, double, double>("E", r.FreqMin, r.FreqMax)).Concat(scenarioScope.s.UpFreqRanges.Select(r => new aa<string, double, double>("R", r.FreqMin, r.FreqMax))))
+        foreach (var band in scenario.DownFreqRanges.Select(r => (emi: "E", min: r.FreqMin, max: r.FreqMax)).Concat(scenario.UpFreqRanges.Select(r => (emi: "R", min: r.FreqMin, max: r.FreqMax))))
         {
-          Epfd.fj bandScope = new Epfd.fj()
+          // Limits overlapping the scenario band; touching edges do not count.
+          foreach (DataRow dataRow in limits_full.Where(row => row.Field<double>("min") < band.max && row.Field<double>("max") > band.min))
           {
-            ahx = scenarioScope,
-            band = band
-          };
-          foreach (DataRow dataRow in limits_full.Where(bandScope.ahy ?? (bandScope.ahy = new Func<DataRow, bool>(bandScope.ahz))))
-          {
-            Epfd.fk limitScope = new Epfd.fk();
-            limitScope.aia = bandScope;
             DateTime d_start = dataRow.IsNull("valid_from") ? new DateTime(1899, 1, 1) : dataRow.Field<DateTime>("valid_from");
             if (d_start == new DateTime(2025, 1, 1))
               d_start = new DateTime(2023, 12, 16);
@@ -507,51 +500,54 @@ namespace EPFDPrepare
             // receive date.
             if (!(d_start > d_rcv))
             {
-              limitScope.lim_freq_min = dataRow.Field<double>("min");
-              limitScope.lim_freq_max = dataRow.Field<double>("max");
-              limitScope.rf_band_wdth = dataRow.Field<int>("rf_band_wdth");
-              limitScope.direction = dataRow.Field<string>("link_direction");
-              limitScope.rr_reference = dataRow.Field<string>("rr_reference");
-              if (!(limitScope.rr_reference.Contains("9.7") & isNative))
+              double lim_freq_min = dataRow.Field<double>("min");
+              double lim_freq_max = dataRow.Field<double>("max");
+              int rf_band_wdth = dataRow.Field<int>("rf_band_wdth");
+              string direction = dataRow.Field<string>("link_direction");
+              string rr_reference = dataRow.Field<string>("rr_reference");
+              if (!(rr_reference.Contains("9.7") & isNative))
               {
-                if (!limitScope.direction.Equals("up") || !limitScope.aia.band.emi.Equals("E"))
+                if (!direction.Equals("up") || !band.emi.Equals("E"))
                 {
-                  if ((!limitScope.direction.Equals("is") && !limitScope.direction.Equals("down")) || !limitScope.aia.band.emi.Equals("R"))
+                  if ((!direction.Equals("is") && !direction.Equals("down")) || !band.emi.Equals("R"))
                   {
-                    // The existing tuple is found through limitScope.aib. The new tuple records
-                    // the scenario band range in grp_min and grp_max.
-                    Epfd.LimitTuple limitTuple = limitTupleList.Where(new Func<Epfd.LimitTuple, bool>(limitScope.aib)).FirstOrDefault();
+                    // One tuple per (scenario band, direction, reference bandwidth), as per group
+                    // in CreateApplicableGroupMasks. The new tuple records the scenario band range
+                    // in grp_min and grp_max.
+                    Epfd.LimitTuple limitTuple = limitTupleList.Where(t => t.scen_id == scenario.ScenarioId && t.grp_min == band.min && t.grp_max == band.max && t.direction == direction && t.rf_band_wdth == rf_band_wdth).FirstOrDefault();
                     if (limitTuple == null)
                     {
                       limitTupleList.Add(new Epfd.LimitTuple()
                       {
-                        scen_id = limitScope.aia.ahx.s.ScenarioId,
-                        direction = limitScope.direction,
-                        rf_band_wdth = limitScope.rf_band_wdth,
-                        lim_freq_max = limitScope.lim_freq_max,
-                        lim_freq_min = limitScope.lim_freq_min,
-                        grp_min = limitScope.aia.band.min,
-                        grp_max = limitScope.aia.band.max,
+                        scen_id = scenario.ScenarioId,
+                        direction = direction,
+                        rf_band_wdth = rf_band_wdth,
+                        lim_freq_max = lim_freq_max,
+                        lim_freq_min = lim_freq_min,
+                        grp_min = band.min,
+                        grp_max = band.max,
                         rr_reference = ""
                       });
                     }
                     else
                     {
-                      limitTuple.lim_freq_min = Math.Min(limitTuple.lim_freq_min, limitScope.lim_freq_min);
-                      limitTuple.lim_freq_max = Math.Max(limitTuple.lim_freq_max, limitScope.lim_freq_max);
+                      limitTuple.lim_freq_min = Math.Min(limitTuple.lim_freq_min, lim_freq_min);
+                      limitTuple.lim_freq_max = Math.Max(limitTuple.lim_freq_max, lim_freq_max);
                     }
-                    if (!Epfd.GlobalApplicableLimits.Where(new Func<Epfd.LimitTuple, bool>(limitScope.aic)).Any())
+                    // Each distinct limit row is kept once per scenario band, with its own range
+                    // and rr_reference.
+                    if (!Epfd.GlobalApplicableLimits.Where(t => t.scen_id == scenario.ScenarioId && t.grp_min == band.min && t.grp_max == band.max && t.direction == direction && t.rf_band_wdth == rf_band_wdth && t.lim_freq_min == lim_freq_min && t.lim_freq_max == lim_freq_max && t.rr_reference == rr_reference).Any())
                       Epfd.GlobalApplicableLimits.Add(new Epfd.LimitTuple()
                       {
-                        scen_id = limitScope.aia.ahx.s.ScenarioId,
+                        scen_id = scenario.ScenarioId,
                         date = d_rcv,
-                        direction = limitScope.direction,
-                        rf_band_wdth = limitScope.rf_band_wdth,
-                        lim_freq_max = limitScope.lim_freq_max,
-                        lim_freq_min = limitScope.lim_freq_min,
-                        grp_min = limitScope.aia.band.min,
-                        grp_max = limitScope.aia.band.max,
-                        rr_reference = limitScope.rr_reference
+                        direction = direction,
+                        rf_band_wdth = rf_band_wdth,
+                        lim_freq_max = lim_freq_max,
+                        lim_freq_min = lim_freq_min,
+                        grp_min = band.min,
+                        grp_max = band.max,
+                        rr_reference = rr_reference
                       });
                   }
                 }

@@ -8,6 +8,7 @@ using System.Xml;
 using System.Windows;
 using System.Collections.ObjectModel;
 using Newtonsoft.Json;
+using Dbax32wrapper;
 
 namespace EPFDPrepare
 {
@@ -87,7 +88,7 @@ namespace EPFDPrepare
                     ModifyMask(xmlFile, ntcId, maskId, -1, -1, null);
 
                     stEpfdStatus status = EPFD_Masks_Wrapper((uint)ntcId, (uint)maskId, targetMaskDb, xmlFile, MaskOperation.Store);
-                    if (status == stEpfdStatus.ST_EPFD_STATUS_SUCCESS)
+                    if (status == stEpfdStatus.EPFD_OKAY)
                         imported++;
                     else
                         errors.Add($"mask_id {maskId} (seq_no {seq}): store failed ({status}).");

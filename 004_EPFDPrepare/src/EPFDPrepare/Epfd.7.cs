@@ -1,15 +1,12 @@
 using ExtensionMethods;
-using IWshRuntimeLibrary;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using PivotalRTypes;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Data;
-using System.Data.Odbc;
 using System.Globalization;
 using System.IO.Compression;
 using System.Linq;
@@ -18,7 +15,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using WinForms = System.Windows.Forms;
-using Xceed.Words.NET;
 
 namespace EPFDPrepare
 {

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Threading;
 using System.Windows;
 using ExtensionMethods;
+using Dbax32wrapper;
 
 namespace EPFDPrepare
 {
@@ -454,7 +455,8 @@ namespace EPFDPrepare
         private static void AddMaskLnk(ImportScenario scenario, Dictionary<int, FreqRangeItem> groups,
                                        string emiRcp, List<DbaxMaskRecord> recs, int ntcId)
         {
-            var maskRcType = emiRcp == "R" ? MaskRecordType.CoPolEirpDensityMaskFSS : MaskRecordType.PfdMaskInFssBand;
+            var maskType = emiRcp == "R" ? MaskType.EIRP_ES : MaskType.PFD;
+            var maskRcType = maskType == MaskType.EIRP_ES ? MaskRecordType.Lnk2 : MaskRecordType.Lnk1;
 
             foreach (var group in groups.Where(r => r.Value.EmiRcp == emiRcp))
             {
@@ -465,7 +467,7 @@ namespace EPFDPrepare
                 var freqMax = group.Value.FreqMax;
                 // ToList takes a snapshot because link records are appended to recs inside the
                 // loop.
-                foreach (var rec in recs.Where(r => r.Type == maskRcType).ToList())
+                foreach (var rec in recs.Where(r => r.Type == MaskRecordType.Info && r.f_mask == MaskTypeFlag[maskType]).ToList())
                 {
                     var maskId = rec.mask_id;
                     // Only the first link with this mask_id is used; masks without a link get no

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
 using ExtensionMethods;
+using Dbax32wrapper;
 
 
 namespace EPFDPrepare
@@ -581,7 +582,7 @@ namespace EPFDPrepare
             
             var scen_id = mask_lnk._scen_id;
 
-            var table = (isV10 ? (isEsLink ? MaskRecordType.Lnk4 : MaskRecordType.Lnk3) : (isEsLink ? MaskRecordType.Lnk2 : MaskRecordType.Lnk1));
+            var table = (isV10 ? (isEsLink ? MaskRecordType.Lnk2Scen : MaskRecordType.Lnk1Scen) : (isEsLink ? MaskRecordType.Lnk2 : MaskRecordType.Lnk1));
 
             // Sequence numbers continue from the highest number already used in the same table for
             // the same group or scenario. For example, if that highest number is 3, the new links

@@ -146,6 +146,16 @@ namespace EPFDPrepare
             return cnt.Values.All(c => c == 0);
         }
 
+        /// <summary>
+        /// Index of the table entry nearest to value (002's MaskTable has none): the upper of the
+        /// two bracketing entries from their midpoint up, so between 10 and 20, 15 gives 20's index.
+        /// </summary>
+        public static int FindNearestIndex(this MaskUtils.MaskTable table, double value)
+        {
+            table.FindLatInMask(value, out double lowerValue, out double upperValue, out int lowerIndex, out int upperIndex);
+            return ((upperValue - lowerValue) / 2 <= (value - lowerValue)) ? upperIndex : lowerIndex;
+        }
+
 
         /// <summary>
         /// Equal when both have the same key count and every key of x maps in y to a value equal by
@@ -856,7 +866,7 @@ namespace EPFDPrepare
         public string Display => $"{ScenarioId}  {ScenarioName}";
     }
 
-    public static class Operations
+    public static partial class Operations
     {
         /// <summary>
         /// Looks first in the shared application data folder, then next to the executable, and

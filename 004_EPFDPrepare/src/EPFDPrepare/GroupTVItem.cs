@@ -1,4 +1,4 @@
-using Epfd;
+using static EPFDPrepare.Epfd;
 using Services;
 using System;
 

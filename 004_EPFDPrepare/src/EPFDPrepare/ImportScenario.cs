@@ -7,6 +7,7 @@ using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Media;
 using ExtensionMethods;
+using Dbax32wrapper;
 
 namespace EPFDPrepare
 {

@@ -16,7 +16,7 @@ namespace EPFDPrepare
 		private Color _foreground;
 		private ViewModelBase _vm;
 
-		public ItemVm(string text, Color fore, Color back, bool bold)
+		public ItemVm(string text, Color fore, Color back, bool bold = false)
         {
 			_text = text;
 			_foreground = fore;

@@ -1,5 +1,3 @@
-using Epfd;
-using Epfd.Data;
 using Services;
 using System;
 using System.ComponentModel;

@@ -1,4 +1,3 @@
-using Epfd;
 using Services;
 using System;
 using System.Collections.ObjectModel;

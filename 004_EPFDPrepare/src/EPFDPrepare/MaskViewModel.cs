@@ -12,6 +12,7 @@ using System.Windows;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Threading;
+using Dbax32wrapper;
 
 namespace EPFDPrepare
 {
@@ -238,7 +239,7 @@ namespace EPFDPrepare
                 uint mask_id = (uint)mask.MaskId;
                 string file = Epfd.GetTempFileName("xml");
                 var err = Epfd.EPFD_Masks_Wrapper(ntc_id, mask_id, tempMaskFile, file, MaskOperation.Extract);
-                if(err != stEpfdStatus.EPFD_EC_OK)
+                if(err != stEpfdStatus.EPFD_OKAY)
                 {
                     Epfd.ShowMaskError(err, string.Format("Error extracting mask with Mask_id={0} of ntc_id={1}",
                             mask.MaskId, mask.NoticeId));
@@ -258,7 +259,7 @@ namespace EPFDPrepare
                 uint modifyNtcID = (uint)diag.mvm.NoticeID;
                 uint modifyMaskID = (uint)diag.mvm.MaskID;
                 err = Epfd.EPFD_Masks_Wrapper(modifyNtcID, modifyMaskID, tempMaskFile, file, MaskOperation.Store);
-                if (err != stEpfdStatus.EPFD_EC_OK)
+                if (err != stEpfdStatus.EPFD_OKAY)
                 {
                     Epfd.ShowMaskError(err, string.Format("Error saving mask with Mask_id={0} of ntc_id={1}",
                             mask.MaskId, mask.NoticeId));
@@ -345,7 +346,7 @@ namespace EPFDPrepare
                         continue;
                 }
                 var err = Epfd.EPFD_Masks_Wrapper(ntc_id, mask_id, tempMaskFile, file, MaskOperation.Store);
-                if(err != stEpfdStatus.EPFD_EC_OK)
+                if(err != stEpfdStatus.EPFD_OKAY)
                 {
                     int maskCount = 0;
                     // An EPFD_EC_UNKNOWN error may come from a file holding several masks. The
@@ -444,7 +445,7 @@ namespace EPFDPrepare
                         }
                         var err = Epfd.EPFD_Masks_Wrapper((uint)mask.NoticeId, (uint)mask.MaskId, tempMaskFile,
                             fullFileName, MaskOperation.Extract);
-                        if (err != stEpfdStatus.EPFD_EC_OK)
+                        if (err != stEpfdStatus.EPFD_OKAY)
                         {
                             Epfd.ShowMaskError(err, string.Format("Error extracting mask with Mask_id={0} of ntc_id={1}",
                                 mask.MaskId, mask.NoticeId));
@@ -529,7 +530,7 @@ namespace EPFDPrepare
                         // An empty output path is passed because the Delete operation has no file
                         // to write.
                         var err = Epfd.EPFD_Masks_Wrapper((uint)mask.NoticeId, (uint)mask.MaskId, tempMaskFile, string.Empty, MaskOperation.Delete);
-                        if (err != stEpfdStatus.EPFD_EC_OK)
+                        if (err != stEpfdStatus.EPFD_OKAY)
                         {
                             Epfd.ShowMaskError(err, string.Format("Error deleting mask with Mask_id={0} of ntc_id={1}",
                                 mask.MaskId, mask.NoticeId));
@@ -597,7 +598,7 @@ namespace EPFDPrepare
                     try
                     {
                         var err = Epfd.EPFD_Masks_Wrapper((uint)mask.NoticeId, (uint)mask.MaskId, tempMaskFile, maskFile, MaskOperation.Extract);
-                        if (err == stEpfdStatus.EPFD_EC_OK)
+                        if (err == stEpfdStatus.EPFD_OKAY)
                         {
                             var (freq_min, freq_max) = Epfd.GetMaskFrequencies(maskFile);
                             mask.FreqMin = freq_min;

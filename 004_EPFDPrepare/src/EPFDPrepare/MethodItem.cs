@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using LiveCharts;
-using System.Data.OleDb;
 
 
 namespace EPFDPrepare

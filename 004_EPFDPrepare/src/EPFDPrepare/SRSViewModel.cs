@@ -727,7 +727,7 @@ namespace EPFDPrepare
             var task = Task.Factory.StartNew(() =>
             {
                 var r = Epfd.ExtractEmbeddedEpfdMasks(tempSRSFile, ntcId, maskDb, progress);
-                stored = r.stored;
+                stored = r.imported;
                 errors = r.errors;
             });
             // The UI thread stays inside this method but pumps the dispatcher at Background

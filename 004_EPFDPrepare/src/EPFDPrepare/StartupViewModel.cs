@@ -7,7 +7,6 @@ using System.Windows.Threading;
 using System.Windows.Input;
 using Services;
 using System.Data;
-using System.Data.OleDb;
 using System.Diagnostics;
 using System.Threading.Tasks;
 using System.Linq;

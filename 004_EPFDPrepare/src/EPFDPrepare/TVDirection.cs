@@ -1,4 +1,3 @@
-using Epfd;
 using Services;
 using System.Collections.Generic;
 

@@ -314,8 +314,8 @@ namespace EPFDPrepare
             var task = Epfd.ValidateMask(SRSFile, noticeID, maskCheckEnabled);
             await task;
             // The task has completed after the await, so Result returns at once without blocking.
-            var (errors, res) = task.Result;
-            maskErrors = errors; valResult = res;
+            var (errors, result) = task.Result;
+            maskErrors = errors; valResult = result;
             this.ControlsEnabled = true;
 
             // Every result except a clean default with no messages keeps the page flagged,

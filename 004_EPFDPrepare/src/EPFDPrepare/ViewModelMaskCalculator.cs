@@ -2,10 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Windows;
-using Epfd;
+using static EPFDPrepare.Epfd;
 using EPFDPrepare.Properties;
 using MaskUtils;
-using ExcelLibrary.SpreadSheet;
 using File = System.IO.File;
 using Newtonsoft.Json;
 

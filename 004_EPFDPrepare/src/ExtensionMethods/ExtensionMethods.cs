@@ -134,6 +134,16 @@ namespace ExtensionMethods
         }
 
         /// <summary>
+        /// Rounds down (toward negative infinity) to the given number of decimals: 12.7499 with 3
+        /// gives 12.749. Computed in decimal, so 4.35 with 2 stays 4.35.
+        /// </summary>
+        public static double RoundDown(this double value, int decimals)
+        {
+            decimal factor = (decimal)Math.Pow(10, decimals);
+            return (double)(Math.Floor((decimal)value * factor) / factor);
+        }
+
+        /// <summary>
         /// When addstr is empty, thistr is returned as is, even if null.
         /// </summary>
         public static string AppendWithSpace(this string thistr, string addstr)
