@@ -9,7 +9,7 @@ CREATE TABLE freq (
     fdg_reg TEXT, freq_sym TEXT, freq_mhz DOUBLE, freq_assgn DOUBLE, freq_min DOUBLE, freq_max DOUBLE,
     bdwdth INTEGER, PRIMARY KEY (grp_id, seq_no));
 CREATE TABLE srv_cls (grp_id INTEGER, seq_no INTEGER, stn_cls TEXT, nat_srv TEXT, PRIMARY KEY (grp_id, seq_no));
-CREATE TABLE e_as_stn (grp_id INTEGER, seq_no INTEGER, e_as_id INTEGER, stn_name TEXT, stn_type TEXT, PRIMARY KEY (grp_id, seq_no));
+CREATE TABLE e_as_stn (grp_id INTEGER, seq_no SMALLINT, e_as_id INTEGER, stn_name TEXT, stn_type TEXT, PRIMARY KEY (grp_id, seq_no));
 CREATE TABLE non_geo (
     ntc_id INTEGER PRIMARY KEY, nbr_sat_td SMALLINT, avg_dist SINGLE, density DOUBLE, f_x_zone TEXT, x_zone SINGLE);
 CREATE TABLE sat_oper (ntc_id INTEGER, scen_id SMALLINT, lat_fr SINGLE, lat_to SINGLE, nbr_op_sat SMALLINT);

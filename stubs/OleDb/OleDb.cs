@@ -75,6 +75,7 @@ namespace System.Data.OleDb
     {
         private static readonly Regex External = new Regex(@"\[\s*MS Access\s*;\s*DATABASE\s*=\s*([^\]]*)\]\s*\.", RegexOptions.IgnoreCase);
         private static readonly Regex DeleteStar = new Regex(@"\bDELETE\s+\*\s+FROM\b", RegexOptions.IgnoreCase);
+        private static readonly Regex InsertSelect = new Regex(@"^\s*INSERT\s+INTO\s+([\w.\[\]]+)\s+(SELECT\b.*)$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
         private static readonly Regex Identity = new Regex(@"^\s*SELECT\s+@@IDENTITY\s*;?\s*$", RegexOptions.IgnoreCase);
 
         public OleDbCommand(string cmdText, OleDbConnection connection)
@@ -157,6 +158,16 @@ namespace System.Data.OleDb
                     attached.Add(alias);
                     return alias + ".";
                 });
+                // Jet matches the columns of INSERT INTO t SELECT ... (no target list) by name.
+                Match insert = InsertSelect.Match(sql);
+                if (insert.Success && Parameters.Count == 0)
+                    using (var probe = new SqliteCommand("SELECT * FROM (" + insert.Groups[2].Value + ") LIMIT 0", conn))
+                    using (SqliteDataReader r = probe.ExecuteReader())
+                    {
+                        var names = new List<string>();
+                        for (int i = 0; i < r.FieldCount; i++) names.Add("[" + r.GetName(i) + "]");
+                        sql = "INSERT INTO " + insert.Groups[1].Value + " (" + string.Join(", ", names) + ") " + insert.Groups[2].Value;
+                    }
                 using (var cmd = new SqliteCommand(NumberPlaceholders(sql), conn))
                 {
                     for (int i = 0; i < Parameters.Count; i++)

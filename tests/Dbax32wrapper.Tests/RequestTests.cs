@@ -50,10 +50,11 @@ namespace Dbax32wrapper.Tests
             Value("INSERT INTO grp (grp_id, ntc_id) VALUES (2, 6)");
             Assert.True((bool)Sql("NonQueryNoParam", "DELETE * FROM grp WHERE ntc_id=5")["Success"]);
             string source = Wrapper.NewDb("srs");
-            Wrapper.Exec(source, "INSERT INTO grp (grp_id, ntc_id) VALUES (9, 5)");
-            Assert.True((bool)Sql("NonQueryNoParam", "INSERT INTO grp SELECT * FROM [MS Access;DATABASE=" + source + "].grp WHERE ntc_id=5")["Success"]);
+            Wrapper.Exec(source, "INSERT INTO grp (grp_id, ntc_id, elev_min) VALUES (9, 5, 3.5)");
+            // with no target list, Jet matches the selected columns by name
+            Assert.True((bool)Sql("NonQueryNoParam", "INSERT INTO grp SELECT ntc_id, elev_min, grp_id FROM [MS Access;DATABASE=" + source + "].grp WHERE ntc_id=5")["Success"]);
             Assert.Equal(2L, Value("SELECT COUNT(*) FROM grp"));
-            Assert.Equal(9L, Value("SELECT grp_id FROM grp WHERE ntc_id=5"));
+            Assert.Equal(3.5, Value("SELECT elev_min FROM grp WHERE grp_id=9 AND ntc_id=5"));
         }
 
         [Fact]
