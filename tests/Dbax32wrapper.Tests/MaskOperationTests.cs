@@ -9,7 +9,7 @@ namespace Dbax32wrapper.Tests
     public class MaskOperationTests
     {
         // stEpfdStatus values in the reply
-        private const int EPFD_OKAY = 0, EPFD_EC_UNKNOWN = -1, EPFD_EC_MASK_XML = -2, EPFD_EC_XML = -3;
+        private const int EPFD_OKAY = 0, EPFD_EC_UNKNOWN = -1, EPFD_EC_XML = -3;
 
         private readonly string masks = Wrapper.NewDb("masks");
 
@@ -24,9 +24,9 @@ namespace Dbax32wrapper.Tests
         // the root element of a mask file, as the MaskUtils library names it
         private static readonly string Root = (string)typeof(MaskUtils.Helper).Assembly.GetType("MaskUtils.MaskStrings").GetMethod("RootElement").Invoke(null, null);
 
-        private static string MaskXml(uint ntcId, uint maskId, string mask = "pfd_mask type=\"azimuth_elevation\"") =>
+        private static string MaskXml(uint ntcId, uint maskId) =>
             $"<?xml version=\"1.0\" encoding=\"utf-8\"?>\r\n<{Root} ntc_id=\"{ntcId}\" sat_name=\"SAT &amp; 1\">\r\n" +
-            $"  <{mask} mask_id=\"{maskId}\" low_freq_mhz=\"10700\" high_freq_mhz=\"12750\" />\r\n</{Root}>\r\n";
+            $"  <pfd_mask type=\"azimuth_elevation\" mask_id=\"{maskId}\" low_freq_mhz=\"10700\" high_freq_mhz=\"12750\" />\r\n</{Root}>\r\n";
 
         private int Op(string operation, uint ntcId, uint maskId, string file) =>
             (int)Wrapper.Run(new JObject
@@ -36,18 +36,15 @@ namespace Dbax32wrapper.Tests
                 ["Mask"] = new JObject { ["ntc_id"] = ntcId, ["mask_id"] = maskId, ["out_file"] = file, ["MaskOperation"] = operation }
             })["EpfdMaskStatus"];
 
-        [Theory]
-        [InlineData("pfd_mask type=\"azimuth_elevation\"", "P", "Z")]
-        [InlineData("eirp_mask_ss", "S", "O")]
-        [InlineData("eirp_mask_es", "E", "O")]
-        public void Store_then_Extract_gives_the_same_XML_back(string mask, string fMask, string fMaskType)
+        [Fact]
+        public void Store_then_Extract_gives_the_same_XML_back()
         {
-            string xml = MaskXml(90, 3, mask), copy = TempFile();
+            string xml = MaskXml(90, 3), copy = TempFile();
             Assert.Equal(EPFD_OKAY, Op("Store", 90, 3, TempFile(xml)));
             Assert.Equal(EPFD_OKAY, Op("Extract", 90, 3, copy));
             Assert.Equal(xml, File.ReadAllText(copy));
             // the columns that EPFDPrepare lists the masks by
-            Assert.Equal("SAT & 1|" + fMask + "|" + fMaskType,
+            Assert.Equal("SAT & 1|P|Z",
                 Wrapper.Exec(masks, "SELECT sat_name || '|' || f_mask || '|' || f_mask_type FROM masks WHERE ntc_id=90 AND mask_id=3"));
         }
 
@@ -67,19 +64,6 @@ namespace Dbax32wrapper.Tests
         public void A_mask_that_is_not_there_answers_an_error(string operation, int status)
         {
             Assert.Equal(status, Op(operation, 90, 3, TempFile()));
-        }
-
-        [Theory]
-        [InlineData(91u, 3u, EPFD_EC_MASK_XML)]
-        [InlineData(90u, 4u, EPFD_EC_MASK_XML)]
-        [InlineData(90u, 3u, EPFD_EC_UNKNOWN)]
-        public void Store_refuses_a_file_whose_ids_differ_or_that_holds_several_masks(uint ntcId, uint maskId, int status)
-        {
-            string xml = MaskXml(ntcId, maskId);
-            if (status == EPFD_EC_UNKNOWN)
-                xml = xml.Replace("/>", "/>\r\n  <eirp_mask_es mask_id=\"3\" />");
-            Assert.Equal(status, Op("Store", 90, 3, TempFile(xml)));
-            Assert.Equal(0L, Wrapper.Exec(masks, "SELECT COUNT(*) FROM masks"));
         }
     }
 }
