@@ -269,9 +269,9 @@ namespace EPFDPrepare
 
             if (_combinedMask == null)
             {
-                // The first mask becomes the combined mask by reference, so later merges change
-                // that same object.
-                _combinedMask = _currentMask;
+                // The combined mask is read again from the first file, so merges leave the masks
+                // added unchanged.
+                _combinedMask = MaskUtils.MaskUtils.ReadEiepEsMaskFile(fileDialogViewModel.FileName);
             }
             else
             {
@@ -284,7 +284,12 @@ namespace EPFDPrepare
                         //Merge latitude masks
                         _combinedMask.XML.eirp_mask_es.LatTable.table.Add(lt.a);
                         EirpLat toAdd = _currentMask.XML.eirp_mask_es.by_a.First(r => r.a == lt.a);
-                        _combinedMask.XML.eirp_mask_es.by_a.Add(toAdd);
+                        _combinedMask.XML.eirp_mask_es.by_a.Add(new EirpLat
+                        {
+                            a = toAdd.a,
+                            eirp = toAdd.eirp.Select(p => new EirpOffAxis { d = p.d, Value = p.Value }).ToList(),
+                            OffAxisTable = toAdd.OffAxisTable
+                        });
                     }
                     else
                     {

@@ -852,7 +852,6 @@ namespace EPFDPrepare
             HelpCommand = new Services.RelayCommand(ShowHelp);
             OpenDBCommand = new Services.RelayCommand(OpenDB);
             OpenMaskCommand = new Services.RelayCommand(OpenMask);
-            AssignOrbitCommand = new Services.RelayCommand(AssignOrbit);
             OpenNoticeCommand = new Services.RelayCommand(OpenNotice);
             NavigateSupportCommand = new Services.RelayCommand(NavigateSupport);
             CheckImportScenario();

@@ -111,6 +111,7 @@ namespace EPFDPrepare
 			allOrbits = _orbits.OrderBy(o => o.OrbitID).ToList();
 			masks = _masks;
 			headerBase = header;
+			Header = headerBase;
 			defaultFileName = string.IsNullOrWhiteSpace(_defaultFileName) ? "mask_map.png" : _defaultFileName;
 			SaveCommand = new RelayCommand(Save);
 			CloseCommand = new RelayCommand(Close);

@@ -152,7 +152,7 @@ namespace EPFDPrepare
     {
         var newAssignment = this.MemberwiseClone();
         ((OrbitMask)newAssignment).OrbitsSatsComplete = new List<int>(this.OrbitsSatsComplete);
-        ((OrbitMask)newAssignment).OrbitsSatsSelected = new Dictionary<int, List<int>>(this.OrbitsSatsSelected);
+        ((OrbitMask)newAssignment).OrbitsSatsSelected = this.OrbitsSatsSelected.ToDictionary(kv => kv.Key, kv => new List<int>(kv.Value));
         return newAssignment;
     }
 }

@@ -1037,7 +1037,7 @@ namespace EPFDPrepare
                 wnd10.ShowDialog();
             }
             else {
-                var wnd = new MaskES(SelectedNotice.NoticeID, tempSRSFile, SelectedMaskItem);
+                var wnd = new MaskES((int) SelectedMaskItem._grp_id, tempSRSFile, SelectedMaskItem);
                 wnd.ShowDialog();
             }
             bLinkChanged = true;
