@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Data;
+using System.IO;
 using System.Linq;
 using Dbax32wrapper;
 using Xunit;
@@ -12,6 +13,7 @@ namespace EPFDPrepare.Tests
     /// EPFDPrepare's data layer: each request leaves the program through Dbax32wrapper.exe, on
     /// databases made from the shipped schemas, and its rows come back typed as the callers read them.
     /// </summary>
+    [Collection("Epfd limits")]
     public class DataLayerTests
     {
         [Theory]
@@ -147,6 +149,25 @@ namespace EPFDPrepare.Tests
             Assert.Equal(3, detail.Count);
             Assert.Equal(new DateTime(2025, 1, 1), detail.Single(r => !r.IsNull("valid_from")).Field<DateTime>("valid_from"));
             Assert.Equal("No. 9.7B", detail.Single(r => !r.IsNull("valid_from")).Field<string>("rr_reference"));
+
+            // The shipped database gives a group in 10.7-11.7 GHz its 40 kHz down limit.
+            string srs = Srs.V9();
+            Srs.Exec(srs, "INSERT INTO notice (ntc_id, d_rcv, ntf_rsn) VALUES (101, '2020-05-01 00:00:00', 'N'); " +
+                          "INSERT INTO grp (grp_id, ntc_id, emi_rcp, freq_min, freq_max) VALUES (1, 101, 'E', 10700, 11700); " +
+                          "INSERT INTO freq (grp_id, ntc_id, seq_no, freq_min, freq_max) VALUES (1, 101, 1, 10700, 11700)");
+            try
+            {
+                // Epfd.GetLimitsData's reads; the method itself names WPF types, which Mono cannot load.
+                string shipped = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "EPFD_limits_RES85_WRC23.mdb");
+                Epfd.limits = DB.QueryFile_IENumerableWrapper(DB.GetLimitsInformation, shipped, out ok1);
+                Epfd.limits_full = DB.QueryFile_IENumerableWrapper(DB.GetLimitsInformationDetail, shipped, out ok2);
+                var limit = Epfd.CreateApplicableGroupMasks(srs, 101).Single(l => l.direction == "down");
+                Assert.Equal((40, 10700.0, 11700.0), (limit.rf_band_wdth, limit.lim_freq_min, limit.lim_freq_max));
+            }
+            finally
+            {
+                Epfd.limits = Epfd.limits_full = null;
+            }
         }
 
         [Fact]

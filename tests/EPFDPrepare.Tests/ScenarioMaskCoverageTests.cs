@@ -8,6 +8,7 @@ namespace EPFDPrepare.Tests
     /// leave uncovered (Epfd.ValidateScenarioMaskStatus, through FreqRanges). The limits are not
     /// loaded here, so the whole scenario range must be covered.
     /// </summary>
+    [Collection("Epfd limits")]
     public class ScenarioMaskCoverageTests
     {
         [Theory]
