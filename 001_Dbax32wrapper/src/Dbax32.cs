@@ -178,8 +178,7 @@ namespace Dbax32wrapper
             using (OleDbConnection DB = new OleDbConnection(@"Provider=Microsoft.JET.OLEDB.4.0; Data Source=" + FileName))
             {
                 DB.Open();
-                OleDbDataAdapter dataAdapter = new OleDbDataAdapter(func(arg), DB);
-                dataAdapter.Fill(dtemp);
+                using (OleDbDataAdapter dataAdapter = new OleDbDataAdapter(func(arg), DB)) { dataAdapter.Fill(dtemp); }
                 DB.Close();
             }
         }

@@ -64,7 +64,7 @@ namespace Dbax32wrapper
                                 da.InsertCommand.Parameters.Add("@beam_name", OleDbType.VarChar).Value = assgn.beam_name;
                                 da.InsertCommand.Parameters.Add("@emi_rcp", OleDbType.VarChar).Value = assgn.emi_rcp;
                                 da.InsertCommand.Parameters.Add("@d_rcv", OleDbType.Date).Value = assgn.d_rcv;
-                                da.InsertCommand.Parameters.Add("@d_prot_eff", OleDbType.Date).Value = assgn.d_rcv;
+                                da.InsertCommand.Parameters.Add("@d_prot_eff", OleDbType.Date).Value = assgn.d_prot_eff;
                                 // An empty or null fdg_reg is stored as NULL in grp.
                                 if (string.IsNullOrEmpty(assgn.fdg_reg))
                                 {
@@ -101,12 +101,12 @@ namespace Dbax32wrapper
                                 da.InsertCommand.Parameters.Add("@beam_name", OleDbType.VarChar).Value = assgn.beam_name;
                                 da.InsertCommand.Parameters.Add("@emi_rcp", OleDbType.VarChar).Value = assgn.emi_rcp;
                                 da.InsertCommand.Parameters.Add("@seq_no", OleDbType.Integer).Value = 1;
-                                da.InsertCommand.Parameters.Add("@d_prot_eff", OleDbType.Date).Value = assgn.d_rcv;
+                                da.InsertCommand.Parameters.Add("@d_prot_eff", OleDbType.Date).Value = assgn.d_prot_eff;
                                 // freq rows always get a NULL fdg_reg, whatever the input holds.
                                 da.InsertCommand.Parameters.Add("@fdg_reg", OleDbType.VarChar).Value = DBNull.Value;
                                 da.InsertCommand.Parameters.Add("@freq_sym", OleDbType.VarChar).Value = assgn.freq_sym;
                                 da.InsertCommand.Parameters.Add("@freq_mhz", OleDbType.Double).Value = assgn.freq_mhz;
-                                da.InsertCommand.Parameters.Add("@freq_assgn", OleDbType.Double).Value = assgn.freq_mhz;
+                                da.InsertCommand.Parameters.Add("@freq_assgn", OleDbType.Double).Value = assgn.freq_assgn;
                                 da.InsertCommand.Parameters.Add("@freq_min", OleDbType.Double).Value = assgn.freq_min;
                                 da.InsertCommand.Parameters.Add("@freq_max", OleDbType.Double).Value = assgn.freq_max;
                                 da.InsertCommand.Parameters.Add("@bdwdth", OleDbType.Integer).Value = assgn.bdwdth;
@@ -150,7 +150,7 @@ namespace Dbax32wrapper
                                 da.InsertCommand = new OleDbCommand(insertCmd, conn);
                                 da.InsertCommand.Parameters.Add("@grp_id", OleDbType.Integer).Value = assgn.grp_id;
                                 da.InsertCommand.Parameters.Add("@seq_no", OleDbType.Integer).Value = 1;
-                                da.InsertCommand.Parameters.Add("@e_as_id", OleDbType.Integer).Value = assgn.grp_id;
+                                da.InsertCommand.Parameters.Add("@e_as_id", OleDbType.Integer).Value = assgn.e_as_id;
                                 da.InsertCommand.Parameters.Add("@stn_name", OleDbType.VarChar).Value = assgn.stn_name;
                                 da.InsertCommand.Parameters.Add("@stn_type", OleDbType.VarChar).Value = assgn.stn_type;
                                 da.InsertCommand.ExecuteNonQuery();

@@ -32,7 +32,7 @@ namespace Dbax32wrapper
                         // OLE DB binds ? placeholders by position, not by name, so the parameters
                         // must be added in the order of the SQL text.
                         oleDA.UpdateCommand = new OleDbCommand("UPDATE non_geo SET f_x_zone = ?, x_zone=? WHERE ntc_id=?", DB);
-                        oleDA.UpdateCommand.Parameters.Add("@f_x_zone", OleDbType.VarChar).Value = m.f_x_zone;
+                        oleDA.UpdateCommand.Parameters.Add("@f_x_zone", OleDbType.VarChar).Value = (object)m.f_x_zone ?? DBNull.Value;
                         oleDA.UpdateCommand.Parameters.Add("@x_zone", OleDbType.Single).Value = m.x_zone;
                         oleDA.UpdateCommand.Parameters.Add("@ntc_id", OleDbType.Integer).Value= m.ntc_id;
                         oleDA.UpdateCommand.ExecuteNonQuery();

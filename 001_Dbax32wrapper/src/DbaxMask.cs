@@ -22,38 +22,38 @@ namespace Dbax32wrapper
 
         //        EXPORT EPFD_WC_STATUS WINAPI EPFD_Masks_Extract(const unsigned int inNoticeID, const unsigned int inMaskID,
         //const wchar_t* const inMasksDBPath, const wchar_t* const inMasksXMLFilePath);
-            [DllImport(DLL_NAME, EntryPoint = "_EPFD_Masks_Extract@16")]
+            [DllImport(DLL_NAME, EntryPoint = "_EPFD_Masks_Extract@16", CharSet = CharSet.Unicode)]
         public static extern stEpfdStatus EPFD_Masks_Extract(uint inNoticeID, uint inMaskID, 
             string inMasksDBPath, string inMasksXMLFilePath);
 
         //EPFD_WC_STATUS WINAPI EPFD_Masks_Count(const unsigned int inNoticeID, const wchar_t* const inMasksDBPath,
         //unsigned int* const outNumMasks);// outNumMasks must point to a valid, existing address
-        [DllImport(DLL_NAME, EntryPoint = "_EPFD_Masks_Count@12")]
+        [DllImport(DLL_NAME, EntryPoint = "_EPFD_Masks_Count@12", CharSet = CharSet.Unicode)]
         public static extern stEpfdStatus EPFD_Masks_Count(uint inNoticeID, string inMasksDBPath, out int outNumMasks);
 
         //EPFD_WC_STATUS WINAPI EPFD_Masks_List(const unsigned int inNoticeID, wchar_t* const inMasksDBPath,
         //unsigned int* const outMaskIDList, wchar_t* const outF_mask);
-        [DllImport(DLL_NAME, EntryPoint = "EPFD_Masks_List")]
+        [DllImport(DLL_NAME, EntryPoint = "EPFD_Masks_List", CharSet = CharSet.Unicode)]
         public static extern stEpfdStatus EPFD_Masks_List(uint inNoticeID, StringBuilder inMasksDBPath,
             ref UInt32 outMaskIDList, StringBuilder outF_mask);
 
         //EPFD_WC_STATUS WINAPI EPFD_Masks_List2(const unsigned int inNoticeID,
         //    wchar_t* const inMasksDBPath,
         //    unsigned int* const outMaskIDList, wchar_t* const outF_mask, wchar_t* const outF_mask_type);
-        [DllImport(DLL_NAME, EntryPoint = "EPFD_Masks_List2")]
+        [DllImport(DLL_NAME, EntryPoint = "EPFD_Masks_List2", CharSet = CharSet.Unicode)]
         public static extern stEpfdStatus EPFD_Masks_List2(uint inNoticeID, StringBuilder inMasksDBPath,
             ref UInt32 outMaskIDList, StringBuilder outF_mask, StringBuilder outF_mask_type);
 
         //EPFD_WC_STATUS WINAPI EPFD_Masks_DeleteRecord(const unsigned int inNoticeID, const unsigned int inMaskID,
         //const wchar_t* const inMasksDBPath);
-        [DllImport(DLL_NAME, EntryPoint = "_EPFD_Masks_DeleteRecord@12")]
+        [DllImport(DLL_NAME, EntryPoint = "_EPFD_Masks_DeleteRecord@12", CharSet = CharSet.Unicode)]
         public static extern stEpfdStatus EPFD_Masks_DeleteRecord(uint inNoticeID, uint inMaskID,
             string inMasksDBPath);
 
 
         //        EXPORT EPFD_WC_STATUS WINAPI EPFD_Masks_Store(const unsigned int inNoticeID, const unsigned int inMaskID,
         //const wchar_t* const inMasksDBPath, const wchar_t* const inMasksXMLFilePath);
-        [DllImport(DLL_NAME, EntryPoint = "_EPFD_Masks_Store@16")]
+        [DllImport(DLL_NAME, EntryPoint = "_EPFD_Masks_Store@16", CharSet = CharSet.Unicode)]
         public static extern stEpfdStatus EPFD_Masks_Store(uint inNoticeID, uint inMaskID,
             string inMasksDBPath, string inMasksXMLFilePath);
 

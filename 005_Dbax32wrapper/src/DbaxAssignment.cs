@@ -71,9 +71,7 @@ namespace Dbax32wrapper
                                 adapter.InsertCommand.Parameters.Add("@beam_name", OleDbType.VarChar).Value = assgn.beam_name;
                                 adapter.InsertCommand.Parameters.Add("@emi_rcp", OleDbType.VarChar).Value = assgn.emi_rcp;
                                 adapter.InsertCommand.Parameters.Add("@d_rcv", OleDbType.Date).Value = assgn.d_rcv;
-                                // d_prot_eff is filled from d_rcv, not from the d_prot_eff
-                                // property.
-                                adapter.InsertCommand.Parameters.Add("@d_prot_eff", OleDbType.Date).Value = assgn.d_rcv;
+                                adapter.InsertCommand.Parameters.Add("@d_prot_eff", OleDbType.Date).Value = assgn.d_prot_eff;
                                 // An empty or null fdg_reg is stored as a database NULL rather
                                 // than an empty string.
                                 if (string.IsNullOrEmpty(assgn.fdg_reg))
@@ -110,12 +108,11 @@ namespace Dbax32wrapper
                                 // group gets exactly one frequency, class and station row; the
                                 // seq_no property is not used.
                                 adapter.InsertCommand.Parameters.Add("@seq_no", OleDbType.Integer).Value = 1;
-                                adapter.InsertCommand.Parameters.Add("@d_prot_eff", OleDbType.Date).Value = assgn.d_rcv;
+                                adapter.InsertCommand.Parameters.Add("@d_prot_eff", OleDbType.Date).Value = assgn.d_prot_eff;
                                 adapter.InsertCommand.Parameters.Add("@fdg_reg", OleDbType.VarChar).Value = DBNull.Value;
                                 adapter.InsertCommand.Parameters.Add("@freq_sym", OleDbType.VarChar).Value = assgn.freq_sym;
                                 adapter.InsertCommand.Parameters.Add("@freq_mhz", OleDbType.Double).Value = assgn.freq_mhz;
-                                // freq_assgn is written with the freq_mhz value.
-                                adapter.InsertCommand.Parameters.Add("@freq_assgn", OleDbType.Double).Value = assgn.freq_mhz;
+                                adapter.InsertCommand.Parameters.Add("@freq_assgn", OleDbType.Double).Value = assgn.freq_assgn;
                                 adapter.InsertCommand.Parameters.Add("@freq_min", OleDbType.Double).Value = assgn.freq_min;
                                 adapter.InsertCommand.Parameters.Add("@freq_max", OleDbType.Double).Value = assgn.freq_max;
                                 adapter.InsertCommand.Parameters.Add("@bdwdth", OleDbType.Integer).Value = assgn.bdwdth;
@@ -161,8 +158,7 @@ namespace Dbax32wrapper
                                 adapter.InsertCommand = new OleDbCommand(sqlInsert, sqlConn);
                                 adapter.InsertCommand.Parameters.Add("@grp_id", OleDbType.Integer).Value = assgn.grp_id;
                                 adapter.InsertCommand.Parameters.Add("@seq_no", OleDbType.Integer).Value = 1;
-                                // e_as_id is written from grp_id, not from the e_as_id property.
-                                adapter.InsertCommand.Parameters.Add("@e_as_id", OleDbType.Integer).Value = assgn.grp_id;
+                                adapter.InsertCommand.Parameters.Add("@e_as_id", OleDbType.Integer).Value = assgn.e_as_id;
                                 adapter.InsertCommand.Parameters.Add("@stn_name", OleDbType.VarChar).Value = assgn.stn_name;
                                 adapter.InsertCommand.Parameters.Add("@stn_type", OleDbType.VarChar).Value = assgn.stn_type;
                                 adapter.InsertCommand.ExecuteNonQuery();

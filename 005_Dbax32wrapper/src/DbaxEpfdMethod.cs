@@ -25,7 +25,7 @@ namespace Dbax32wrapper
                     using (OleDbDataAdapter adapter = new OleDbDataAdapter())
                     {
                         adapter.UpdateCommand = new OleDbCommand("UPDATE non_geo SET f_x_zone = ?, x_zone=? WHERE ntc_id=?", conn);
-                        adapter.UpdateCommand.Parameters.Add("@f_x_zone", OleDbType.VarChar).Value = m.f_x_zone;
+                        adapter.UpdateCommand.Parameters.Add("@f_x_zone", OleDbType.VarChar).Value = (object)m.f_x_zone ?? DBNull.Value;
                         adapter.UpdateCommand.Parameters.Add("@x_zone", OleDbType.Single).Value = m.x_zone;
                         adapter.UpdateCommand.Parameters.Add("@ntc_id", OleDbType.Integer).Value = m.ntc_id;
                         adapter.UpdateCommand.ExecuteNonQuery();

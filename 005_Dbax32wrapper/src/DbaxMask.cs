@@ -19,17 +19,17 @@ namespace Dbax32wrapper
         //Masks dll info
         const string DLL_NAME = "EpfdMasksApi.dll";
 
-        [DllImport(DLL_NAME, EntryPoint = "_EPFD_Masks_Extract@16")]
+        [DllImport(DLL_NAME, EntryPoint = "_EPFD_Masks_Extract@16", CharSet = CharSet.Unicode)]
         public static extern stEpfdStatus EPFD_Masks_Extract(uint inNoticeID, uint inMaskID, string inMasksDBPath, string inMasksXMLFilePath);
-        [DllImport(DLL_NAME, EntryPoint = "_EPFD_Masks_Count@12")]
+        [DllImport(DLL_NAME, EntryPoint = "_EPFD_Masks_Count@12", CharSet = CharSet.Unicode)]
         public static extern stEpfdStatus EPFD_Masks_Count(uint inNoticeID, string inMasksDBPath, out int outNumMasks);
-        [DllImport(DLL_NAME, EntryPoint = "EPFD_Masks_List")]
+        [DllImport(DLL_NAME, EntryPoint = "EPFD_Masks_List", CharSet = CharSet.Unicode)]
         public static extern stEpfdStatus EPFD_Masks_List(uint inNoticeID, StringBuilder inMasksDBPath, ref uint outMaskIDList, StringBuilder outF_mask);
-        [DllImport(DLL_NAME, EntryPoint = "EPFD_Masks_List2")]
+        [DllImport(DLL_NAME, EntryPoint = "EPFD_Masks_List2", CharSet = CharSet.Unicode)]
         public static extern stEpfdStatus EPFD_Masks_List2(uint inNoticeID, StringBuilder inMasksDBPath, ref uint outMaskIDList, StringBuilder outF_mask, StringBuilder outF_mask_type);
-        [DllImport(DLL_NAME, EntryPoint = "_EPFD_Masks_DeleteRecord@12")]
+        [DllImport(DLL_NAME, EntryPoint = "_EPFD_Masks_DeleteRecord@12", CharSet = CharSet.Unicode)]
         public static extern stEpfdStatus EPFD_Masks_DeleteRecord(uint inNoticeID, uint inMaskID, string inMasksDBPath);
-        [DllImport(DLL_NAME, EntryPoint = "_EPFD_Masks_Store@16")]
+        [DllImport(DLL_NAME, EntryPoint = "_EPFD_Masks_Store@16", CharSet = CharSet.Unicode)]
         public static extern stEpfdStatus EPFD_Masks_Store(uint inNoticeID, uint inMaskID, string inMasksDBPath, string inMasksXMLFilePath);
 
         /// <summary>

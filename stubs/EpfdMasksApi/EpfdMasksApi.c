@@ -2,9 +2,11 @@
    XML files in the masks database (an SQLite file, table masks of 001_Dbax32wrapper/schema/masks.sql).
    Answers (stEpfdStatus): EPFD_OKAY; EPFD_EC_XML where the XML file cannot be read or written or holds
    no mask; EPFD_EC_MASK_XML where the ids given to Store differ from those in the file; EPFD_EC_UNKNOWN
-   where the mask record is missing, the file holds several masks, or the database fails. */
+   where the mask record is missing, the file holds several masks, or the database fails. Paths come as
+   wide strings (UTF-16, Windows' wchar_t), as the wrapper passes them. */
 #include <ctype.h>
 #include <sqlite3.h>
+#include <stdint.h>
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
@@ -86,10 +88,48 @@ static int same_id(const char *text, unsigned int id)
     return *text && *end == '\0' && v == id;
 }
 
-static sqlite3 *open_db(const char *path)
+/* The UTF-8 copy of a wide (UTF-16) path, to be freed; NULL for NULL. */
+static char *utf8_path(const uint16_t *path)
+{
+    size_t n = 0;
+    while (path && path[n])
+        n++;
+    char *out = path ? malloc(3 * n + 1) : NULL, *o = out;
+    for (size_t i = 0; out && i < n; i++)
+    {
+        uint32_t c = path[i];
+        if (c >= 0xD800 && c < 0xDC00 && i + 1 < n && path[i + 1] >= 0xDC00 && path[i + 1] < 0xE000)
+            c = 0x10000 + ((c - 0xD800) << 10) + (path[++i] - 0xDC00);
+        if (c < 0x80)
+            *o++ = (char)c;
+        else
+        {
+            int extra = c < 0x800 ? 1 : c < 0x10000 ? 2 : 3;
+            *o++ = (char)((extra == 1 ? 0xC0 : extra == 2 ? 0xE0 : 0xF0) | (c >> (6 * extra)));
+            while (extra--)
+                *o++ = (char)(0x80 | ((c >> (6 * extra)) & 0x3F));
+        }
+    }
+    if (out)
+        *o = '\0';
+    return out;
+}
+
+static FILE *open_file(const uint16_t *path, const char *mode)
+{
+    char *p = utf8_path(path);
+    FILE *f = p ? fopen(p, mode) : NULL;
+    free(p);
+    return f;
+}
+
+static sqlite3 *open_db(const uint16_t *path)
 {
     sqlite3 *db = NULL;
-    if (path && sqlite3_open_v2(path, &db, SQLITE_OPEN_READWRITE, NULL) == SQLITE_OK)
+    char *p = utf8_path(path);
+    int rc = p ? sqlite3_open_v2(p, &db, SQLITE_OPEN_READWRITE, NULL) : SQLITE_CANTOPEN;
+    free(p);
+    if (rc == SQLITE_OK)
         return db;
     sqlite3_close(db);
     return NULL;
@@ -105,12 +145,12 @@ static int run(sqlite3 *db, const char *sql, unsigned int ntc_id, unsigned int m
     return sqlite3_step(*st);
 }
 
-int EPFD_Masks_Store(unsigned int inNoticeID, unsigned int inMaskID, const char *inMasksDBPath, const char *inMasksXMLFilePath)
+int EPFD_Masks_Store(unsigned int inNoticeID, unsigned int inMaskID, const uint16_t *inMasksDBPath, const uint16_t *inMasksXMLFilePath)
 {
     static const char *kinds[][2] = { { "pfd_mask", "P" }, { "eirp_mask_ss", "S" }, { "eirp_mask_es", "E" } };
     static const char *types[][2] = { { "alpha_deltaLongitude", "A" }, { "X_deltaLongitude", "X" },
                                       { "azimuth_elevation", "Z" }, { "off-axis", "O" } };
-    FILE *f = inMasksXMLFilePath ? fopen(inMasksXMLFilePath, "rb") : NULL;
+    FILE *f = open_file(inMasksXMLFilePath, "rb");
     if (!f)
         return EPFD_EC_XML;
     fseek(f, 0, SEEK_END);
@@ -178,14 +218,14 @@ int EPFD_Masks_Store(unsigned int inNoticeID, unsigned int inMaskID, const char 
     return status;
 }
 
-int EPFD_Masks_Extract(unsigned int inNoticeID, unsigned int inMaskID, const char *inMasksDBPath, const char *inMasksXMLFilePath)
+int EPFD_Masks_Extract(unsigned int inNoticeID, unsigned int inMaskID, const uint16_t *inMasksDBPath, const uint16_t *inMasksXMLFilePath)
 {
     sqlite3 *db = open_db(inMasksDBPath);
     sqlite3_stmt *st = NULL;
     int status = EPFD_EC_UNKNOWN;
     if (db && run(db, "SELECT xml FROM masks WHERE ntc_id = ?1 AND mask_id = ?2", inNoticeID, inMaskID, &st) == SQLITE_ROW)
     {
-        FILE *f = inMasksXMLFilePath ? fopen(inMasksXMLFilePath, "wb") : NULL;
+        FILE *f = open_file(inMasksXMLFilePath, "wb");
         int len = sqlite3_column_bytes(st, 0);
         status = f && fwrite(sqlite3_column_blob(st, 0), 1, len, f) == (size_t)len ? EPFD_OKAY : EPFD_EC_XML;
         if (f && fclose(f) != 0)
@@ -196,7 +236,7 @@ int EPFD_Masks_Extract(unsigned int inNoticeID, unsigned int inMaskID, const cha
     return status;
 }
 
-int EPFD_Masks_DeleteRecord(unsigned int inNoticeID, unsigned int inMaskID, const char *inMasksDBPath)
+int EPFD_Masks_DeleteRecord(unsigned int inNoticeID, unsigned int inMaskID, const uint16_t *inMasksDBPath)
 {
     sqlite3 *db = open_db(inMasksDBPath);
     sqlite3_stmt *st = NULL;

@@ -69,12 +69,14 @@ namespace Dbax32wrapper.Tests
         [Fact]
         public void WritePredefinedAssignments_inserts_the_four_tables()
         {
-            var a = new { grp_id = 5001, ntc_id = 90, beam_name = "B1", emi_rcp = "E", d_rcv = new DateTime(2020, 1, 2), freq_sym = "M", freq_mhz = 11.5, freq_min = 10.7, freq_max = 12.7, bdwdth = 2000, stn_cls = "EC", nat_srv = "CP", stn_name = "ES", stn_type = "T" };
+            var a = new { grp_id = 5001, ntc_id = 90, beam_name = "B1", emi_rcp = "E", d_rcv = new DateTime(2020, 1, 2), d_prot_eff = new DateTime(2021, 3, 4), freq_sym = "M", freq_mhz = 11.5, freq_assgn = 11.7, freq_min = 10.7, freq_max = 12.7, bdwdth = 2000, stn_cls = "EC", nat_srv = "CP", e_as_id = 77, stn_name = "ES", stn_type = "T" };
             Assert.True((bool)Run("WritePredefinedAssignments", "Assgns", new[] { a })["Success"]);
-            Assert.Equal("2020-01-02 00:00:00", Value("SELECT d_prot_eff FROM grp WHERE grp_id=5001"));
-            Assert.Equal(11.5, Value("SELECT freq_assgn FROM freq WHERE grp_id=5001 AND seq_no=1"));
+            // each column takes its own value: the protection date, the assigned frequency, the station id
+            Assert.Equal("2021-03-04 00:00:00", Value("SELECT d_prot_eff FROM grp WHERE grp_id=5001"));
+            Assert.Equal("2021-03-04 00:00:00", Value("SELECT d_prot_eff FROM freq WHERE grp_id=5001 AND seq_no=1"));
+            Assert.Equal(11.7, Value("SELECT freq_assgn FROM freq WHERE grp_id=5001 AND seq_no=1"));
             Assert.Equal("EC", Value("SELECT stn_cls FROM srv_cls WHERE grp_id=5001"));
-            Assert.Equal(5001L, Value("SELECT e_as_id FROM e_as_stn WHERE grp_id=5001"));
+            Assert.Equal(77L, Value("SELECT e_as_id FROM e_as_stn WHERE grp_id=5001"));
         }
 
         [Fact]
