@@ -117,12 +117,12 @@ namespace EPFDPrepare
                     {
                         // At least one EPFD-subject group of the notice overlaps this EPFD limit.
                         double oLow = overlapGroup.Min(r => r.Field<double>("freq_min"));
-                        double oHigh = overlapGroup.Min(r => r.Field<double>("freq_max"));
+                        double oHigh = overlapGroup.Max(r => r.Field<double>("freq_max"));
 
                         // The limit range is clipped to the bounds taken from the overlapping
                         // groups. Example: limit 10.7-12.75, with groups 10.95-11.2 and
-                        // 11.45-11.7. Then oLow is 10.95 and oHigh is 11.2 (the smallest
-                        // freq_max), giving 10.95-11.2.
+                        // 11.45-11.7. Then oLow is 10.95 and oHigh is 11.7 (the largest
+                        // freq_max), giving 10.95-11.7.
                         f.min = Math.Max(f.min, oLow);
                         f.max = Math.Min(f.max, oHigh);
 
@@ -241,7 +241,7 @@ namespace EPFDPrepare
             GenGroupGridEntries = lst;
             GenGroupGridView = GetGenGroupGridCollectionView(lst);
             GenGroupGridView.Filter = OnFilterGenGroupData;
-            OnPropertyChanged("GroupGridView");
+            OnPropertyChanged("GenGroupGridView");
         }
 
         /// <summary>
@@ -585,7 +585,7 @@ namespace EPFDPrepare
             set
             {
                 rbGenerateFromNotice = value;
-                OnPropertyChanged("rbGenerateFromNotice");
+                OnPropertyChanged("RBGenerateFromNotice");
                 CheckImportScenario();
             }
         }

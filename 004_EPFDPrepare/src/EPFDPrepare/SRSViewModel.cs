@@ -421,9 +421,9 @@ namespace EPFDPrepare
         }
 
         /// <summary>
-        /// Prompts to save before the window closes. Tabs 0 and 1 have no working data. Tab 4 first
-        /// offers to save pending mask links into the working copy, then offers to save the file.
-        /// Tabs 6 to 9 are not listed, so they keep canClose false and get the unsaved-file prompt.
+        /// Prompts to save before the window closes. Tabs 0 and 1 have no working data. Tabs 4 and 8
+        /// first offer to save pending mask links into the working copy, then offer to save the file.
+        /// Tabs 6, 7 and 9 are not listed, so they keep canClose false and get the unsaved-file prompt.
         /// </summary>
         public void CheckClose() {
             var canClose = false;
@@ -434,7 +434,7 @@ namespace EPFDPrepare
                 case 2: case 3:
                     canClose = false;
                     break;
-                case 4:
+                case 4: case 8:
                     if (bLinkChanged)
                     {
                         var res = MessageBox.Show("Link information has been changed. Do you want to save it?", "Confirm", MessageBoxButton.YesNo);
@@ -476,9 +476,9 @@ namespace EPFDPrepare
         }
 
         /// <summary>
-        /// Copies the working temp database over the chosen target. Any existing file there is
-        /// deleted first, because File.Copy without overwrite would throw. If the dialog is
-        /// cancelled (null FileName), nothing changes and fileSaved stays as it was.
+        /// Copies the working temp database over the chosen target, overwriting any existing file
+        /// there. If the dialog is cancelled (null FileName), nothing changes and fileSaved stays as
+        /// it was.
         /// </summary>
         void SaveData() {
             var fdvm = new FileDialogViewModel { 
@@ -498,9 +498,7 @@ namespace EPFDPrepare
             // initial directory.
             srsFile = fdvm.FileName;
             try {
-                if (File.Exists(srsFile))
-                    File.Delete(srsFile);
-                File.Copy(tempSRSFile, srsFile);
+                File.Copy(tempSRSFile, srsFile, true);
             }
             catch {
                 MessageBox.Show("Cannot save file. Check if file is read-only or opened in another program.", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
@@ -642,6 +640,8 @@ namespace EPFDPrepare
                 // changed.
                 File.Copy(temp, tempSRSFile);
                 srsFile = "";
+                openedExisting = false;
+                working_ntc_id = 0;
                 MessageBox.Show("New " + (IsV10 ? "SNS v10" : "SNS v9") + " database is created.", "Information", MessageBoxButton.OK, MessageBoxImage.Information);
             }
             else {
@@ -1209,18 +1209,23 @@ namespace EPFDPrepare
         }
 
         private int working_ntc_id;
+        private string scenarioEditFile;
+        private int scenarioEditNtcId;
         public ScenarioEditViewModel ScenarioEditVM { get; private set; }
         public Action<ScenarioEditViewModel> BindScenarioEditControl;
 
         /// <summary>
-        /// The editor view model is created once and reloaded on later visits, so the view stays
-        /// bound to the same instance. The editor is bound to the notice id of its first creation,
-        /// because Reload receives no id.
+        /// The editor view model is created once per working copy and notice, and reloaded on later
+        /// visits to the same one, because Reload receives no file or id.
         /// </summary>
         private void AdvanceToScenariosV10()
         {
-            if (ScenarioEditVM == null)
+            if (ScenarioEditVM == null || scenarioEditFile != tempSRSFile || scenarioEditNtcId != working_ntc_id)
+            {
+                scenarioEditFile = tempSRSFile;
+                scenarioEditNtcId = working_ntc_id;
                 ScenarioEditVM = new ScenarioEditViewModel(tempSRSFile, working_ntc_id);
+            }
             else
                 ScenarioEditVM.Reload();
 
