@@ -140,6 +140,9 @@ namespace EPFDPrepare
                     current = element;
                 }
             }
+            // The last point closes a final flat segment: (0,10),(5,10),(6,8),(9,8) ends with (9,8).
+            if (values.Any() && values.Last() != current)
+                values.Add(current);
 
             var thisPoint = new LineSeries
             {
@@ -205,8 +208,8 @@ namespace EPFDPrepare
             // Zero means no reference bandwidth is set yet.
             _lastRefBw = 0;
             _combinedMask = null;
-            _minLatitude = double.NaN;
-            _maxLatitude = double.NaN;
+            MinLatitude = double.NaN;
+            MaxLatitude = double.NaN;
             _masks = new Dictionary<string, MaskUtils.MaskEIRPEarth>();
             _alias = new Dictionary<string, string>();
             _maskSaved = true;
@@ -230,6 +233,11 @@ namespace EPFDPrepare
             fileDialogViewModel.OpenCommand.Execute(null);
             // A null file name means the dialog was cancelled.
             if (fileDialogViewModel.FileName == null) return;
+            if (_masks.ContainsKey(new FileInfo(fileDialogViewModel.FileName).FullName))
+            {
+                MessageBox.Show($"This mask has already been added", "Wrong input", _okBoxButton, MessageBoxImage.Error);
+                return;
+            }
 
             try
             {
@@ -277,18 +285,22 @@ namespace EPFDPrepare
             {
                 foreach (var lt in _currentMask.XML.eirp_mask_es.by_a)
                 {
-                    // A latitude missing from the combined mask is appended to both LatTable and
-                    // by_a, keeping them aligned for index lookups.
+                    // A latitude missing from the combined mask is inserted in order into both
+                    // LatTable and by_a, keeping them sorted and aligned for index lookups.
                     if (!_combinedMask.XML.eirp_mask_es.LatTable.table.Contains(lt.a))
                     {
                         //Merge latitude masks
-                        _combinedMask.XML.eirp_mask_es.LatTable.table.Add(lt.a);
+                        int at = _combinedMask.XML.eirp_mask_es.LatTable.table.Count(r => r < lt.a);
+                        _combinedMask.XML.eirp_mask_es.LatTable.table.Insert(at, lt.a);
+                        _combinedMask.XML.eirp_mask_es.LatTable.SetProperties();
                         EirpLat toAdd = _currentMask.XML.eirp_mask_es.by_a.First(r => r.a == lt.a);
-                        _combinedMask.XML.eirp_mask_es.by_a.Add(new EirpLat
+                        MaskTable offAxisTable = new MaskTable { table = new List<double>(toAdd.OffAxisTable.table) };
+                        offAxisTable.SetProperties();
+                        _combinedMask.XML.eirp_mask_es.by_a.Insert(at, new EirpLat
                         {
                             a = toAdd.a,
                             eirp = toAdd.eirp.Select(p => new EirpOffAxis { d = p.d, Value = p.Value }).ToList(),
-                            OffAxisTable = toAdd.OffAxisTable
+                            OffAxisTable = offAxisTable
                         });
                     }
                     else
@@ -301,8 +313,9 @@ namespace EPFDPrepare
                         List<EirpOffAxis> tcom = _combinedMask.XML.eirp_mask_es.by_a[comInd].eirp;
 
                         // First pass: each point of the new mask raises the matching combined
-                        // point. When no combined point has that angle, the point is added only if
-                        // it exceeds the combined mask's value there.
+                        // point. When no combined point has that angle, the point is inserted in
+                        // order, together with its angle in the row's OffAxisTable, only if it
+                        // exceeds the combined mask's value there.
                         foreach (EirpOffAxis point in tcur)
                         {
                             EirpOffAxis sourcePoint = tcom.FirstOrDefault(r => r.d == point.d);
@@ -311,11 +324,15 @@ namespace EPFDPrepare
                                 double cv = _combinedMask.GetEIRP(lt.a, point.d);
                                 if (point.Value > cv)
                                 {
-                                    tcom.Add(new EirpOffAxis
+                                    int at = tcom.Count(r => r.d < point.d);
+                                    tcom.Insert(at, new EirpOffAxis
                                     {
                                         d = point.d,
                                         Value = point.Value
                                     });
+                                    MaskTable offAxisTable = _combinedMask.XML.eirp_mask_es.by_a[comInd].OffAxisTable;
+                                    offAxisTable.table.Insert(at, point.d);
+                                    offAxisTable.SetProperties();
                                 }
 
                             }
@@ -361,7 +378,7 @@ namespace EPFDPrepare
             {
                 Extension = ".xml",
                 Filter = "XML Mask files (*.xml)|*.xml",
-                FileName = "*.mdb",
+                FileName = "*.xml",
                 Title = "Select mask file name to save",
                 RestoreDirectory = true,
                 InitialDirectory = _maskFile,

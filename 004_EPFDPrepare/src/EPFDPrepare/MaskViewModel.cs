@@ -129,6 +129,7 @@ namespace EPFDPrepare
             var vm = new WaitViewModel();
             var ret = new ProgressWaitWindow(vm);
             ret.Show();
+            int renumbered = 0;
             // The loop runs on a worker thread while the UI thread pumps the dispatcher below,
             // which keeps the wait window responsive.
             var task = Task.Factory.StartNew(() =>
@@ -146,6 +147,7 @@ namespace EPFDPrepare
                             mask.MaskId, mask.NoticeId), "Error");
                         continue;
                     }
+                    renumbered++;
                 }
             });
             // Busy-waits on the UI thread. Each Invoke at Background priority lets pending
@@ -156,8 +158,7 @@ namespace EPFDPrepare
                     new Action(delegate { }));
             }
             ret.Close();
-            // The count reported is the number selected, not the number that succeeded.
-            MessageBox.Show(string.Format("Successfully renumbered {0} mask(s)", SelectedItems.Count), "Done");
+            MessageBox.Show(string.Format("Successfully renumbered {0} mask(s)", renumbered), "Done");
             bFileChanged = true;
             PopulateMaskListView();
         }
@@ -196,11 +197,7 @@ namespace EPFDPrepare
             maskFile = fedVM.FileName;
             try
             {
-                // The existing target is deleted first because File.Copy without the overwrite
-                // flag fails if the destination exists.
-                if (File.Exists(maskFile))
-                    File.Delete(maskFile);
-                File.Copy(tempMaskFile, maskFile);
+                File.Copy(tempMaskFile, maskFile, true);
             }
             catch
             {
@@ -356,7 +353,7 @@ namespace EPFDPrepare
                     {
                         maskCount = File.ReadLines(file).Count(line => line.Contains("<eirp_mask_es") || line.Contains("<eirp_mask_ss") || line.Contains("<pfd_mask"));
                     }
-                    if (maskCount > 0)
+                    if (maskCount > 1)
                     {
                         Epfd.ShowMaskError(err, string.Format("Error storing the mask\r\nThere are {0} masks in the file.\r\nPlease put each mask in a separate file before storing it.", maskCount));
                     }
@@ -379,13 +376,13 @@ namespace EPFDPrepare
         /// </summary>
         private void NewDB(object parameter)
         {
-            tempMaskFile = Epfd.GetTempFileName("mdb");
             string maskEmpty = Operations.GetEmptyMasksDB();
             if(String.IsNullOrEmpty(maskEmpty))
             {
                 MessageBox.Show("Cannot find empty mask database. Aborting.");
                 return;
             }
+            tempMaskFile = Epfd.GetTempFileName("mdb");
             File.Copy(maskEmpty, tempMaskFile, true);
             maskFile = "";
             bFileChanged = false;
@@ -604,6 +601,12 @@ namespace EPFDPrepare
                             mask.FreqMin = freq_min;
                             mask.FreqMax = freq_max;
                         }
+                    }
+                    catch (Exception e)
+                    {
+                        // The mask is still listed, without frequencies, and the loop goes on.
+                        MessageBox.Show(string.Format("Error reading frequencies of mask with Mask_id={0} of ntc_id={1}: {2}",
+                            mask.MaskId, mask.NoticeId, e.Message), "Error");
                     }
                     finally
                     {
