@@ -48,6 +48,9 @@ namespace Dbax32wrapper
                 DB.Close();
             }
             try {
+                // The XML copy is written before the JSON file, so a failure writing it leaves no
+                // JSON file that says Success.
+                ds.WriteXml(jsonFile + ".xml", XmlWriteMode.WriteSchema);
                 using (var out_file = new StreamWriter(jsonFile, false))
                 {
                     // Success is true only when no exception text was captured. The returned
@@ -57,10 +60,6 @@ namespace Dbax32wrapper
                     string json = JsonConvert.SerializeObject(outStream, Formatting.None);
                     out_file.Write(json);
                 }
-
-                // The XML copy is written only after the JSON file is closed. If it fails, the
-                // JSON already says Success even though the return value reports an error.
-                ds.WriteXml(jsonFile + ".xml", XmlWriteMode.WriteSchema);
         }
             catch (Exception) { message = @"Error writing Json file"; }
             return message;

@@ -24,10 +24,9 @@ namespace Dbax32wrapper
             JsonQueryOut outStream = new JsonQueryOut();
             using (OleDbConnection DB = new OleDbConnection(@"Provider=Microsoft.JET.OLEDB.4.0; Data Source=" + dbFile))
             {
-                // Connection errors escape before the try, and no JSON file is written.
-                DB.Open();
                 try
                 {
+                    DB.Open();
                     using (OleDbDataAdapter oleDA = new OleDbDataAdapter())
                     {
                         // Parameters are positional, so they must be added in the same order as

@@ -22,10 +22,9 @@ namespace Dbax32wrapper
             JsonQueryOut outStream = new JsonQueryOut();
             using (OleDbConnection DB = new OleDbConnection(@"Provider=Microsoft.JET.OLEDB.4.0; Data Source=" + dbFile))
             {
-                // Open is outside the try, so a bad dbFile throws with no result file.
-                DB.Open();
                 try
                 {
+                    DB.Open();
                     foreach(DbaxEpfdElev item in elevs)
                     {
                         using (OleDbDataAdapter oleDA = new OleDbDataAdapter())

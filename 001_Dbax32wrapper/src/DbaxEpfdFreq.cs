@@ -30,11 +30,9 @@ namespace Dbax32wrapper
 
             using (OleDbConnection conn = new OleDbConnection("Provider=Microsoft.JET.OLEDB.4.0; Data Source=" + dbFile))
             {
-                // An open failure is not caught here, so no status file is written for it.
-                conn.Open();
-
                 try
                 {
+                    conn.Open();
                     // get ntc_id and scen_id pairs and delete any existing records for each pair
                     var pairs = new HashSet<string>();
                     foreach (var item in items)

@@ -22,11 +22,9 @@ namespace Dbax32wrapper
             JsonQueryOut outStream = new JsonQueryOut();
             using (OleDbConnection DB = new OleDbConnection(@"Provider=Microsoft.JET.OLEDB.4.0; Data Source=" + dbFile))
             {
-                // Open sits outside the try, so a bad path throws to the caller and no JSON file
-                // is written.
-                DB.Open();
                 try
                 {
+                    DB.Open();
                     using (OleDbDataAdapter oleDA = new OleDbDataAdapter())
                     {
                         // OLE DB binds ? placeholders by position, not by name, so the parameters

@@ -51,14 +51,12 @@ namespace Dbax32wrapper
             JsonQueryOut outStream = new JsonQueryOut();
             using (OleDbConnection DB = new OleDbConnection(@"Provider=Microsoft.JET.OLEDB.4.0; Data Source=" + dbFile))
             {
-                // Open is not in a try, so a connection failure throws and no result file is
-                // written.
-                DB.Open();
-
                 foreach (DbaxEpfdOrbit orbit in orbits)
                 {
                     try
                     {
+                        // Opened in the try, so an open failure is reported like an update error.
+                        if (DB.State != ConnectionState.Open) { DB.Open(); }
                         using (OleDbDataAdapter oleDA = new OleDbDataAdapter())
                         {
                             oleDA.UpdateCommand = new OleDbCommand(sql, DB);

@@ -31,9 +31,9 @@ namespace Dbax32wrapper
             JsonQueryOut outStream = new JsonQueryOut();
             using (OleDbConnection DB = new OleDbConnection(@"Provider=Microsoft.JET.OLEDB.4.0; Data Source=" + dbFile))
             {
-                DB.Open();
                 try
                 {
+                    DB.Open();
                     // With no transaction, a failed insert after its delete leaves that key with
                     // no record. Later items are skipped.
                     foreach(DbaxEpfdParam item in items)

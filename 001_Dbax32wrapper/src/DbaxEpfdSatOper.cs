@@ -24,9 +24,9 @@ namespace Dbax32wrapper
             JsonQueryOut outStream = new JsonQueryOut();
             using (OleDbConnection DB = new OleDbConnection(@"Provider=Microsoft.JET.OLEDB.4.0; Data Source=" + dbFile))
             {
-                DB.Open();
                 try
                 {
+                    DB.Open();
                     // The first failing insert stops the loop. Rows inserted before it remain,
                     // because no transaction is used.
                     foreach (DbaxEpfdSatOper op in oper)

@@ -26,12 +26,9 @@ namespace Dbax32wrapper
 
             using (OleDbConnection conn = new OleDbConnection("Provider=Microsoft.JET.OLEDB.4.0; Data Source=" + dbFile))
             {
-                // If the open fails, the exception reaches the caller before any status file is
-                // written.
-                conn.Open();
-
                 try
                 {
+                    conn.Open();
                     foreach (var item in items)
                     {
                         // No transaction is used. A failure stops the loop and leaves the deletes

@@ -53,6 +53,7 @@ namespace Dbax32wrapper
 
             try
             {
+                ds1.WriteXml(jsonFile + ".xml", XmlWriteMode.WriteSchema);
                 using (StreamWriter sw = new StreamWriter(jsonFile, false))
                 {
                     result.Success = string.IsNullOrEmpty(errorMessage);
@@ -60,7 +61,6 @@ namespace Dbax32wrapper
                     string jsonStr = JsonConvert.SerializeObject(result, Formatting.None);
                     sw.Write(jsonStr);
                 }
-                ds1.WriteXml(jsonFile + ".xml", XmlWriteMode.WriteSchema);
             }
             catch (Exception e)
             {

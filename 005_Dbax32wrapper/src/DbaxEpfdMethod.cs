@@ -19,9 +19,9 @@ namespace Dbax32wrapper
             string connectString = "Provider=Microsoft.JET.OLEDB.4.0; Data Source=" + dbFile;
             using (OleDbConnection conn = new OleDbConnection(connectString))
             {
-                conn.Open();
                 try
                 {
+                    conn.Open();
                     using (OleDbDataAdapter adapter = new OleDbDataAdapter())
                     {
                         adapter.UpdateCommand = new OleDbCommand("UPDATE non_geo SET f_x_zone = ?, x_zone=? WHERE ntc_id=?", conn);

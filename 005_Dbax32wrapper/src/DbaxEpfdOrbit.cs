@@ -21,11 +21,11 @@ namespace Dbax32wrapper
             string connectString = "Provider=Microsoft.JET.OLEDB.4.0; Data Source=" + dbFile;
             using (OleDbConnection conn = new OleDbConnection(connectString))
             {
-                conn.Open();
                 foreach (DbaxEpfdOrbit orbit in orbits)
                 {
                 try
                 {
+                    if (conn.State != System.Data.ConnectionState.Open) conn.Open();
                     using (OleDbDataAdapter adapter = new OleDbDataAdapter())
                     {
                         adapter.UpdateCommand = new OleDbCommand("UPDATE orbit " +

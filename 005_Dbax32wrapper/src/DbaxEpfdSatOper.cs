@@ -22,9 +22,9 @@ namespace Dbax32wrapper
             string connectString = "Provider=Microsoft.JET.OLEDB.4.0; Data Source=" + dbFile;
             using (OleDbConnection conn = new OleDbConnection(connectString))
             {
-                conn.Open();
                 try
                 {
+                    conn.Open();
                     foreach (DbaxEpfdSatOper f in oper)
                     {
                         using (OleDbDataAdapter adapter = new OleDbDataAdapter())
