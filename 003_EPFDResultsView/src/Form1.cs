@@ -218,9 +218,9 @@ namespace EPFDResultsView
                 rst.Add(Convert.ToInt64(r.Cells["result_id"].Value), EPFDResult.AddResult(Convert.ToInt64(r.Cells["result_id"].Value)));
             if (dgResults.SelectedRows.Count == 0)
             {
-                // DataTable.Rows ignores DefaultView.RowFilter. With nothing selected, every
-                // result in DTResults is added, not only those of the run picked in dgRuns.
-                foreach (DataRow r in EPFDResult.db.Tables["DTResults"].Rows)
+                // The DefaultView keeps the RowFilter of the run picked in dgRuns, so with nothing
+                // selected only the results of that run are added.
+                foreach (DataRowView r in EPFDResult.db.Tables["DTResults"].DefaultView)
                     rst.Add(Convert.ToInt64(r["result_id"]), EPFDResult.AddResult(Convert.ToInt64(r["result_id"])));
             }
             PopulateCompareTable();
@@ -251,10 +251,11 @@ namespace EPFDResultsView
             if (node.Nodes.Count == 0)
             {
                 // Leaf nodes carry the result id in Tag. The unboxing cast needs a boxed long;
-                // anything else throws InvalidCastException. The selection must not reach the same
-                // leaf twice, for example through a node and its parent, or Add throws.
+                // anything else throws InvalidCastException. A leaf the selection reaches twice,
+                // for example through a node and its parent, is added once.
                 long resId = (long)node.Tag;
-                rst.Add(resId, EPFDResult.AddResult(resId));
+                if (!rst.ContainsKey(resId))
+                    rst.Add(resId, EPFDResult.AddResult(resId));
             }
             foreach (TreeNode n in node.Nodes)
                 AddResultsFromNode(n, ref rst);
@@ -419,8 +420,8 @@ namespace EPFDResultsView
                 // A Bitmap built from a stream needs that stream open for the bitmap's lifetime,
                 // so the clipboard copy is made inside the using block.
                 chart1.SaveImage(memStream, ChartImageFormat.Bmp);
-                Bitmap bmp = new Bitmap(memStream);
-                Clipboard.SetImage(bmp);
+                using (Bitmap bmp = new Bitmap(memStream))
+                    Clipboard.SetImage(bmp);
             }
         }
         Boolean bHaveMouse;
@@ -510,15 +511,11 @@ namespace EPFDResultsView
                     double ymin = Math.Min(y1, y2);
                     double ymax = Math.Max(y1, y2);
                     // Widens the zoomed X range outward to the grid step, which is 1 for a span of
-                    // 10 or less and 2 otherwise. For xmin = -253.4 with step 1, v = 0.4 and xmin
-                    // becomes -254.
+                    // 10 or less and 2 otherwise. For xmin = -253.4 with step 1 xmin becomes -254,
+                    // and for xmax = -240.3 xmax becomes -240.
                     int xt = (xmax - xmin <= 10) ? 1 : 2;
-                    double v = Math.Abs(xmin % xt);
-                    if (v > 0)
-                        xmin -= xt - v;
-                    v = Math.Abs(xmax % xt);
-                    if (v > 0)
-                        xmax += xt - v;
+                    xmin = Math.Floor(xmin / xt) * xt;
+                    xmax = Math.Ceiling(xmax / xt) * xt;
                     // The Y minimum drops to the power of ten at or below it. For 0.034, log10 is
                     // -1.47, floor gives -2, and the minimum becomes 0.01. The maximum is not
                     // snapped.
@@ -644,20 +641,27 @@ namespace EPFDResultsView
 
         /// <summary>
         /// These form-level handlers share the drag state with the chart handlers wired in the
-        /// constructor.
+        /// constructor. They get the mouse position in chart coordinates, as the chart handlers do.
         /// </summary>
         protected override void OnLoad(EventArgs e)
         {
             // Subscribe to the MouseDown event (capture the first mouse down pressed)
-            this.MouseDown += new System.Windows.Forms.MouseEventHandler(MyMouseDown);
+            this.MouseDown += (s, me) => MyMouseDown(s, ToChart(me));
 
             // Subscribe to the MouseUp event (erase the rectangle)
-            this.MouseUp += new System.Windows.Forms.MouseEventHandler(MyMouseUp);
+            this.MouseUp += (s, me) => MyMouseUp(s, ToChart(me));
 
             // Subscribe to the mouse move event
-            this.MouseMove += new System.Windows.Forms.MouseEventHandler(MyMouseMove);
+            this.MouseMove += (s, me) => MyMouseMove(s, ToChart(me));
 
             bHaveMouse = false;
+        }
+
+        // A mouse event on the form, with its position converted to chart coordinates.
+        MouseEventArgs ToChart(MouseEventArgs e)
+        {
+            Point p = chart1.PointToClient(PointToScreen(e.Location));
+            return new MouseEventArgs(e.Button, e.Clicks, p.X, p.Y, e.Delta);
         }
 
         private void chart1_MouseClick(object sender, MouseEventArgs e)
