@@ -12,6 +12,13 @@ namespace MaskUtils
     /// </summary>
     public static class MaskUtils
     {
+        // A serializer built with a root override is not cached by XmlSerializer, so each is built
+        // once here. The root element name comes from MaskStrings, so all three readers expect the
+        // same root element.
+        static readonly XmlSerializer EirpEsSerializer = new XmlSerializer(typeof(EirpEs), new XmlRootAttribute(MaskStrings.RootElement()));
+        static readonly XmlSerializer EirpSsSerializer = new XmlSerializer(typeof(xml_EIRPSS), new XmlRootAttribute(MaskStrings.RootElement()));
+        static readonly XmlSerializer PfdSerializer = new XmlSerializer(typeof(xml_PFD), new XmlRootAttribute(MaskStrings.RootElement()));
+
         /// <summary>
         /// Parse an EIRP ES mask
         /// </summary>
@@ -24,10 +31,7 @@ namespace MaskUtils
             MaskEIRPEarth mask = new MaskEIRPEarth();
             using (StreamReader reader = new StreamReader(file))
             {
-                // The root element name comes from MaskStrings, so all three readers expect the
-                // same root element.
-                XmlSerializer serializer = new XmlSerializer(typeof(EirpEs), new XmlRootAttribute(MaskStrings.RootElement()));
-                mask.XML = (EirpEs)serializer.Deserialize(reader);
+                mask.XML = (EirpEs)EirpEsSerializer.Deserialize(reader);
             }
             mask.maskID = mask.XML.eirp_mask_es.mask_id;
             mask.ES_ID = mask.XML.eirp_mask_es.ES_ID;
@@ -75,8 +79,7 @@ namespace MaskUtils
             MaskEIRPSpace mask = new MaskEIRPSpace();
             using (StreamReader reader = new StreamReader(file))
             {
-                XmlSerializer serializer = new XmlSerializer(typeof(xml_EIRPSS), new XmlRootAttribute(MaskStrings.RootElement()));
-                mask.XML = (xml_EIRPSS)serializer.Deserialize(reader);
+                mask.XML = (xml_EIRPSS)EirpSsSerializer.Deserialize(reader);
             }
             mask.maskID = mask.XML.eirp_mask_ss.mask_id;
             // A zero or absent refbw_khz falls back to 40.
@@ -117,8 +120,7 @@ namespace MaskUtils
             MaskPFD mask = new MaskPFD();
             using (StreamReader reader = new StreamReader(file))
             {
-                XmlSerializer serializer = new XmlSerializer(typeof(xml_PFD), new XmlRootAttribute(MaskStrings.RootElement()));
-                mask.XML = (xml_PFD)serializer.Deserialize(reader);
+                mask.XML = (xml_PFD)PfdSerializer.Deserialize(reader);
             }
             mask.maskID = mask.XML.pfd_mask.mask_id;
             mask.refBW = mask.XML.pfd_mask.refbw_khz != 0 ? mask.XML.pfd_mask.refbw_khz : 40;

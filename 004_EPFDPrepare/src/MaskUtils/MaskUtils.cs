@@ -7,15 +7,17 @@ namespace MaskUtils
 {
     public static class MaskUtils
     {
+        // Built once: XmlSerializer does not cache a serializer made with a root override. The
+        // document's root element is satellite_system, not the class name.
+        static readonly XmlSerializer EirpEsSerializer = new XmlSerializer(typeof(EirpEs), new XmlRootAttribute("satellite_system"));
+
         public static MaskEIRPEarth ReadEirpEsMaskFile(string file)
         {
             //lecture du masque eirp vers l'es
             MaskEIRPEarth mask_eirp = new MaskEIRPEarth();
             using (var sr = new StreamReader(file))
             {
-                // The document's root element is satellite_system, not the class name.
-                XmlSerializer ser = new XmlSerializer(typeof(EirpEs), new XmlRootAttribute("satellite_system"));
-                mask_eirp.XML = (EirpEs)ser.Deserialize(sr);
+                mask_eirp.XML = (EirpEs)EirpEsSerializer.Deserialize(sr);
             }
 
             EirpEsHead header_eirp = mask_eirp.XML.eirp_mask_es;
