@@ -193,8 +193,8 @@ namespace EPFDPrepare
             else
             {
               maskItem.EsId = new int?(esId);
-              // An ES_ID of 0 or any negative value adds no warning.
-              if (esId > 0)
+              // A negative ES_ID adds no warning.
+              if (esId > -1)
                 maskItem._warnings.Add("ES_ID is greater that -1. Any ES_ID > -1 points to specific earth station in e_as_stn table of SRS data. In case typical earth station is used please correct ES_ID to -1");
             }
           }
@@ -206,10 +206,14 @@ namespace EPFDPrepare
       maskItem._Satellite_Name = satName;
       maskItem.LowFrequency = low_freq;
       maskItem.HighFrequency = high_freq;
-      // int.Parse throws here if ntc_id or mask_id is present but not an integer. Only a missing
-      // value was replaced by "0" above.
-      maskItem._NoticeID = int.Parse(ntcId);
-      maskItem.MaskID = int.Parse(maskIdText);
+      int noticeId;
+      if (!int.TryParse(ntcId, out noticeId))
+        maskItem._errors.Add("Notice ID is not in valid numerical format");
+      maskItem._NoticeID = noticeId;
+      int maskId;
+      if (!int.TryParse(maskIdText, out maskId))
+        maskItem._errors.Add("Mask ID is not in valid numerical format");
+      maskItem.MaskID = maskId;
       maskItem._xmlValidation = out_val;
       xmlDocument = null;
       return maskItem;
@@ -243,23 +247,21 @@ namespace EPFDPrepare
     {
       bool success = true;
       string fileName = Path.GetTempFileName();
-      // The steps are extract to a temp file, delete the stored mask, rewrite the ntc_id in the
-      // copy, and store it under the new id. The delete comes before the store, so a failed store
-      // leaves the mask missing under both ids.
+      // The steps are extract to a temp file, rewrite the ntc_id in the copy, store it under the
+      // new id, and only then delete the mask stored under the old id, so a failed store leaves
+      // the mask where it was.
       if (Epfd.EPFD_Masks_Wrapper(ntc_id, mask_id, file, fileName, MaskOperation.Extract) != 0)
         success = false;
-      else if (Epfd.EPFD_Masks_Wrapper(ntc_id, mask_id, file, string.Empty, MaskOperation.Delete) != 0)
-      {
-        success = false;
-      }
       else
       {
         // -1.0 for both frequencies and a null ES id leave those attributes unchanged; only ntc_id
         // and mask_id are rewritten.
         Epfd.ModifyMask(fileName, new_ntc_id, (int) mask_id, -1.0, -1.0, new int?());
-        // On a failed store this returns early without deleting the temp file.
         if (Epfd.EPFD_Masks_Wrapper((uint) new_ntc_id, mask_id, file, fileName, MaskOperation.Store) != 0)
-          return false;
+          success = false;
+        // Storing under the same id has already replaced the mask, which must not be deleted then.
+        else if (new_ntc_id != ntc_id && Epfd.EPFD_Masks_Wrapper(ntc_id, mask_id, file, string.Empty, MaskOperation.Delete) != 0)
+          success = false;
       }
       if (File.Exists(fileName))
       {
@@ -282,14 +284,12 @@ namespace EPFDPrepare
       double max_freq,
       int? eSId)
     {
-      FileStream fileStream = File.OpenRead(file);
       XmlReaderSettings settings = new XmlReaderSettings();
       settings.ValidationFlags = System.Xml.Schema.XmlSchemaValidationFlags.ProcessInlineSchema | System.Xml.Schema.XmlSchemaValidationFlags.ProcessSchemaLocation | System.Xml.Schema.XmlSchemaValidationFlags.ReportValidationWarnings | System.Xml.Schema.XmlSchemaValidationFlags.ProcessIdentityConstraints | System.Xml.Schema.XmlSchemaValidationFlags.AllowXmlAttributes;
-      XmlReader reader = XmlReader.Create(fileStream, settings);
       XmlDocument xmlDocument = new XmlDocument();
-      xmlDocument.Load(reader);
-      reader.Close();
-      fileStream.Close();
+      using (FileStream fileStream = File.OpenRead(file))
+      using (XmlReader reader = XmlReader.Create(fileStream, settings))
+        xmlDocument.Load(reader);
       string path = "";
       if (xmlDocument.SelectSingleNode("/satellite_system/eirp_mask_ss") != null)
         path = "/satellite_system/eirp_mask_ss/@";

@@ -245,12 +245,18 @@ namespace EPFDPrepare
                     .Select(r => Tuple.Create(r.FreqMin, r.FreqMax)).ToList();
 
                 var downMasks = (DB.QueryFile_IENumerableWrapper(DB.GetScenarioAssignedMasksDown,
-                                    file, out var _, working_ntc_id, scenario.ScenarioId)
+                                    file, out var resDown, working_ntc_id, scenario.ScenarioId)
                                 ?.ToList() ?? new List<DataRow>());
 
                 var upMasks = (DB.QueryFile_IENumerableWrapper(DB.GetScenarioAssignedMasksUp,
-                                    file, out var _, working_ntc_id, scenario.ScenarioId)
+                                    file, out var resUp, working_ntc_id, scenario.ScenarioId)
                               ?.ToList() ?? new List<DataRow>());
+
+                if (!resDown || !resUp)
+                {
+                    System.Windows.MessageBox.Show("Error opening mask database. Please, check if it is a correct mask database", "Error");
+                    return false;
+                }
 
                 // Template masks are those with neither a scenario nor a group; ToList is needed
                 // because MaskData grows inside the loop.
@@ -405,11 +411,12 @@ namespace EPFDPrepare
 
                     foreach (var maskId in multipleMaskList)
                     {
-                        // Takes the first assigned entry with this mask ID, which may belong to
-                        // another group; its OrbitalPlanes and orbit mask stand for every group in
-                        // this band.
+                        // Takes the first assigned entry with this mask ID among the masks of this
+                        // type in the band's groups; its OrbitalPlanes and orbit mask stand for
+                        // every group in this band.
                         var currMask = MaskData
-                            .Where(r => r.MaskID == maskId && r.Assigned).First();
+                            .Where(r => r.MaskID == maskId && r.Assigned && r.Type.Equals(type)
+                                        && r._grp_id.HasValue && freq.Value.Contains(r._grp_id.Value)).First();
 
                         // No orbital planes or All orbits, always returns true;
 
@@ -490,14 +497,21 @@ namespace EPFDPrepare
         {
             bool res = true;
 
-            await Task.Run(() =>
+            var save = Task.Run(() =>
             {
                 var maskRecords = new List<DbaxMaskRecord>();
 
-                // Links to orbits that are not in this notice are dropped in AddMaskLnk. If the
-                // query fails, the set is empty and every orbit-specific link is dropped.
-                var orbIdSet = new HashSet<int>((DB.QueryFile_IENumerableWrapper(DB.GetOrbits, file, out var _, ntc_id) ?? Enumerable.Empty<DataRow>())
+                // Links to orbits that are not in this notice are dropped in AddMaskLnk, so the save
+                // stops if the orbits cannot be read.
+                var orbIdSet = new HashSet<int>((DB.QueryFile_IENumerableWrapper(DB.GetOrbits, file, out var orbitsRead, ntc_id) ?? Enumerable.Empty<DataRow>())
                     .Select(o => o.GetIntField("orb_id")));
+                if (!orbitsRead)
+                {
+                    res = false;
+                    System.Windows.MessageBox.Show("Error reading the orbits of the notice. Aborting.", "Error writing data",
+                        System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
+                    return;
+                }
 
                 pr.Status = "Creating mask entries";
 
@@ -559,6 +573,18 @@ namespace EPFDPrepare
 
                 res = DB.ExecuteWriteMasks(maskRecords, file);
             });
+
+            try
+            {
+                await save;
+            }
+            catch (Exception ex)
+            {
+                // A failure of the save itself is reported as one, and the window is still closed.
+                res = false;
+                System.Windows.MessageBox.Show("Error saving mask data: " + ex.Message, "Error writing data",
+                    System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
+            }
 
             pr.Close();
 

@@ -77,7 +77,8 @@ namespace EPFDPrepare
             var intersect = self.Intersect(items);
             var uniqueSelf=self.Except(intersect).ToList();
             uniqueSelf.AddRange(items.Except(intersect).ToList());
-            
+            self.Clear();
+            self.AddUnique(uniqueSelf);
         }
 
         /// <summary>
@@ -689,6 +690,8 @@ namespace EPFDPrepare
                             MinOperatingHeight = (float)moh,
                             ExistingSats = satMap.TryGetValue(orbitId, out var s) ? s : null
                         };
+                        // Setting Included above is no user edit.
+                        oi.edited = false;
                         orbitCollection.Add(oi);
                     }
                 }

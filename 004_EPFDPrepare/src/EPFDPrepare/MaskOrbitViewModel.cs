@@ -252,7 +252,9 @@ namespace EPFDPrepare
 		/// </summary>
 		private void SaveOrbitInfo()
 		{
-			OrbitMask maskOrbit = maskItem._mask_orbit;
+			// The changes are made on a copy, which takes the mask's place only once the save goes
+			// through.
+			OrbitMask maskOrbit = (OrbitMask)maskItem._mask_orbit.Clone();
 
 			// drop entries for orbits that no longer exist
 			HashSet<int> presentOrbs = new HashSet<int>(orbs.Select(o => o.OrbitID));
@@ -275,9 +277,10 @@ namespace EPFDPrepare
 					continue;
 				}
 
-				// An included plane with no per-satellite list counts as the whole plane.
-				if (!maskOrbit.OrbitsSatsSelected.ContainsKey(orbId))
+				// An included plane with no or an empty per-satellite list counts as the whole plane.
+				if (!maskOrbit.OrbitsSatsSelected.ContainsKey(orbId) || maskOrbit.OrbitsSatsSelected[orbId].Count == 0)
 				{
+					maskOrbit.OrbitsSatsSelected.Remove(orbId);
 					maskOrbit.AssignCompleteOrbit(orbId);
 					continue;
 				}
@@ -325,13 +328,14 @@ namespace EPFDPrepare
 
 			if (!allOrbits && maskOrbit.OrbitsSatsComplete.Count == 0 && maskOrbit.OrbitsSatsSelected.Count == 0)
 			{
-				// Nothing is written and the grid is not reloaded, so the user's ticks stay as
-				// they are.
+				// Nothing is written, the mask keeps its planes and the grid is not reloaded, so
+				// the user's ticks stay as they are.
 				MessageBox.Show("No orbit(s) have been selected", "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
 				return;
 			}
 
 			maskOrbit.all_orbits = allOrbits;
+			maskItem._mask_orbit = maskOrbit;
 			maskItem.OrbitalPlanes = maskOrbit.Describe();
 			// Reloading clears the edit flags, so CanClose will not prompt again.
 			PopulateOrbits();
