@@ -160,9 +160,9 @@ namespace EPFDPrepare
                 // its old ones.
                 if (fl.Count > 0)
                     RunWrapper(new JsonTask { DbFile = dbFile, Req = RequestType.WriteEpfdFreq, EpfdFreqs = fl });
-                else
-                    DB.ExecuteNonQueryNoParamWrapper(string.Format("DELETE FROM epfd_freq WHERE ntc_id={0} AND scen_id={1}",
-                        ntcId, s.ScenarioId), dbFile);
+                else if (!DB.ExecuteNonQueryNoParamWrapper(string.Format("DELETE FROM epfd_freq WHERE ntc_id={0} AND scen_id={1}",
+                        ntcId, s.ScenarioId), dbFile))
+                    ScenarioError = DB.LastError;
 
                 // NCO latitude ranges ([sat_oper] 10.x layout, ntc_id + scen_id)
                 var nl = s.NcoRanges.Select(n => new DbaxEpfdSatOperScen
@@ -174,9 +174,9 @@ namespace EPFDPrepare
                 // instead of leaving the previous latitude ranges in place.
                 if (nl.Count > 0)
                     RunWrapper(new JsonTask { DbFile = dbFile, Req = RequestType.WriteSatOperScen, EpfdSatOpersScen = nl });
-                else
-                    DB.ExecuteNonQueryNoParamWrapper(string.Format("DELETE FROM sat_oper WHERE ntc_id={0} AND scen_id={1}",
-                        ntcId, s.ScenarioId), dbFile);
+                else if (!DB.ExecuteNonQueryNoParamWrapper(string.Format("DELETE FROM sat_oper WHERE ntc_id={0} AND scen_id={1}",
+                        ntcId, s.ScenarioId), dbFile))
+                    ScenarioError = DB.LastError;
 
                 // RunWrapper records failures in ScenarioError without throwing, so the save
                 // continues through every table and success is decided only here; dirty flags are

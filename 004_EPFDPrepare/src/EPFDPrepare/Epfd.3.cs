@@ -215,9 +215,9 @@ namespace EPFDPrepare
                         // coverage checks are all skipped.
                         continue;
                     }
-                    // Direction comes from the mask's own f_mask, not from the table it was linked
-                    // through; "E" counts as uplink here.
-                    bool isUp = (info.FMask == "E");
+                    // Direction comes from the table the mask was linked through: mask_lnk2 is
+                    // uplink, mask_lnk1 downlink.
+                    bool isUp = rows == upRows;
                     int orb = row.IsNull("orb_id") ? -1 : row.GetIntField("orb_id");
                     // Unknown orbits are collected per mask and reported once after the loop, so
                     // repeated links give one message.

@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -457,8 +458,8 @@ namespace EPFDPrepare
                 {
                     try
                     {
-                        // Any exception inside the loop ends the reading silently; the messages
-                        // and MaskData gathered up to that point are still returned.
+                        // Any exception inside the loop ends the reading with a Fatal Error item;
+                        // the messages and MaskData gathered up to that point are still returned.
                         foreach (DataRow dr in masks_of_ntc)
                         {
                             UInt32 ntc_id = (UInt32)dr.Field<int>("ntc_id");
@@ -505,8 +506,9 @@ namespace EPFDPrepare
                             }
                         }
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        messages.Add(new ValErrorItem("Fatal Error", String.Format("Error reading masks: {0}", ex.Message)));
                     }
                 });
             }
@@ -539,10 +541,10 @@ namespace EPFDPrepare
                 double? fmin = null, fmax = null;
                 var nmin = doc.SelectSingleNode(mask + "low_freq_mhz");
                 var nmax = doc.SelectSingleNode(mask + "high_freq_mhz");
-                // TryParse uses the current culture, so a decimal point may not parse on systems
-                // that use a comma; an unparsable value yields null rather than an error.
-                if (nmin != null && double.TryParse(nmin.Value, out var fmin_)) fmin = fmin_;
-                if (nmax != null && double.TryParse(nmax.Value, out var fmax_)) fmax = fmax_;
+                // The file's numbers are read in the invariant culture, whatever the system's;
+                // an unparsable value yields null rather than an error.
+                if (nmin != null && double.TryParse(nmin.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var fmin_)) fmin = fmin_;
+                if (nmax != null && double.TryParse(nmax.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var fmax_)) fmax = fmax_;
                 return (fmin, fmax);
             }
             catch { return (null, null); }

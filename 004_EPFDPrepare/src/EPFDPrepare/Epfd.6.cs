@@ -227,9 +227,9 @@ namespace EPFDPrepare
             if (string.IsNullOrEmpty(work) || !File.Exists(work))
             {
                 System.Windows.MessageBox.Show($"Cannot find or read 'EPFD_limits_RES85_WRC23.mdb' database. Exiting.", "Fatal Error", MessageBoxButton.OK, MessageBoxImage.Hand);
-                // Shutdown does not stop this method, so execution continues and attempts the
-                // queries on a null or missing path.
+                // Shutdown does not stop this method, so it returns here before the queries.
                 System.Windows.Application.Current.Shutdown();
+                return;
             }
 
             limits = DB.QueryFile_IENumerableWrapper(DB.GetLimitsInformation, work, out bool ok3);
@@ -525,8 +525,12 @@ namespace EPFDPrepare
                 return;
             }
 
+            // The present rows are kept, to be written back if the new ones cannot be written
+            List<DbaxEpfdSatOper> old = DB.QueryFile_IENumerableWrapper(DB.GetTableForGivenNtcID, file, out bool _, "sat_oper", ntc_id)?
+                .Select(r => new DbaxEpfdSatOper { lat_fr = r.Field<float>("lat_fr"), lat_to = r.Field<float>("lat_to"), nbr_op_sat = r.Field<short>("nbr_op_sat"), ntc_id = ntc_id }).ToList();
+
             // First delete everything for this particular system from sat_oper table
-            if (!DB.ExecuteNonQueryNoParamWrapper($"DELETE FROM sat_oper WHERE ntc_id={ntc_id}", file))
+            if (old == null || !DB.ExecuteNonQueryNoParamWrapper($"DELETE FROM sat_oper WHERE ntc_id={ntc_id}", file))
             {
                 System.Windows.MessageBox.Show($"Error deleting records from sat_oper table.", "Error writing data", MessageBoxButton.OK, MessageBoxImage.Hand);
                 return;
@@ -556,6 +560,9 @@ namespace EPFDPrepare
             }
             catch (Exception e)
             {
+                // The rows written before the failure give way to the old ones, so no data is lost
+                DB.ExecuteNonQueryNoParamWrapper($"DELETE FROM sat_oper WHERE ntc_id={ntc_id}", file);
+                DB.LaunchDbax32Wrapper(new JsonTask { DbFile = file, OutFile = outfile, Req = RequestType.UpdateSatOper, EpfdSatOpers = old });
                 System.Windows.MessageBox.Show("Error running wrapper: " + e.Message);
             }
             WrapperUtils.SafeDelete(outfile);

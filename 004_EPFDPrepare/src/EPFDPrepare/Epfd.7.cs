@@ -64,10 +64,10 @@ namespace EPFDPrepare
             }
 
             bool fatal = false;
-            IEnumerable<DataRow> mask_info = DB.QueryFile_IENumerableWrapper(DB.GetTableForGivenNtcID, file, out result, "mask_info", ntc_id);
-            IEnumerable<DataRow> mask_lnk1 = DB.QueryFile_IENumerableWrapper(DB.GetTableForGivenNtcID, file, out result, "mask_lnk1", ntc_id);
+            IEnumerable<DataRow> mask_info = DB.QueryFile_IENumerableWrapper(DB.GetTableForGivenNtcID, file, out bool infoOk, "mask_info", ntc_id);
+            IEnumerable<DataRow> mask_lnk1 = DB.QueryFile_IENumerableWrapper(DB.GetTableForGivenNtcID, file, out bool lnk1Ok, "mask_lnk1", ntc_id);
             IEnumerable<DataRow> mask_lnk2 = DB.QueryFile_IENumerableWrapper(DB.GetTableForGivenNtcID, file, out result, "mask_lnk2", ntc_id);
-            if (!result)
+            if (!infoOk || !lnk1Ok || !result)
             {
                 MessageBox.Show("Error reading one of the masks tables. Problem with the working database.", "Error");
                 return (errors, ValErrors.DBFailure);
@@ -126,6 +126,12 @@ namespace EPFDPrepare
                         if (lgrp == null)
                         {
                             errors.Add(new ValErrorItem("Error", $"{tableName} table contains record(s) with grp_id={grp_id} for which no record is present in grp table."));
+                            fatal = true;
+                            continue;
+                        }
+                        if (lgrp.IsNull("freq_min") || lgrp.IsNull("freq_max"))
+                        {
+                            errors.Add(new ValErrorItem("Error", $"grp table has missing frequency range for grp_id={grp_id}."));
                             fatal = true;
                             continue;
                         }
@@ -241,11 +247,11 @@ namespace EPFDPrepare
                     }
                     if (tres.Any(r => r.Severity.Equals("Fatal")))
                         res = ValErrors.MaskFatalerror;
-                    // Any item already in the list lifts an OK grade to MaskError. This includes
-                    // warnings from the coverage pass above.
-                    if (res != ValErrors.MaskFatalerror && errors.Any())
-                        res = ValErrors.MaskError;
                 }
+                // Any item already in the list lifts an OK grade to MaskError. This includes
+                // warnings from the coverage pass above.
+                if (res != ValErrors.MaskFatalerror && errors.Any())
+                    res = ValErrors.MaskError;
                 // Duplicate-mask findings are only warnings. They can raise the grade at most to
                 // MaskWarning below.
                 if (ValidateMultipleMasks(ntc_id, out Dictionary<MaskType, Dictionary<Freq, HashSet<int>>> problems))

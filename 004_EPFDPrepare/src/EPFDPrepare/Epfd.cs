@@ -63,7 +63,7 @@ namespace EPFDPrepare
             var assignments =
                 DB.QueryFile_IENumerableWrapper(DB.GetAllLES_NoCheckFreqTable, target, out var _);
             var ntcIds = assignments.Select(r => r.Field<int>("ntc_id")).Distinct().ToList();
-            var satNames = assignments.Select(r => r.Field<string>("sat_name").Trim()).Distinct().ToList();
+            var satNames = assignments.Select(r => r.Field<string>("sat_name")?.Trim()).Distinct().ToList();
             // Child tables (grp, e_stn, e_ant, freq) are cleared before notice and com_el for each
             // ntc_id, so no child rows are left pointing at a removed notice.
             foreach (var id in ntcIds)
@@ -84,9 +84,9 @@ namespace EPFDPrepare
             }
 
             var satData = DB.QueryFile_IENumerableWrapper(DB.GetAllLES, source, out var _);
-            // Recomputed from the target assignments, not from satData, so only GSO satellites
-            // already present in the target are re-imported into geo.
-            satNames = assignments.Select(r => r.Field<string>("sat_name").Trim()).Distinct().ToList();
+            // Recomputed from the source's satData, so the geo record of every GSO satellite of
+            // the source's notices is imported, whether or not the target had it.
+            satNames = satData.Select(r => r.Field<string>("sat_name")?.Trim()).Distinct().ToList();
             var notGsoSatellites = new List<string>();
             foreach (var sat in satNames)
             {
@@ -149,18 +149,19 @@ namespace EPFDPrepare
                 }
 
                 bool showWarning2 = false;
-                // Every satData row for this notice contributes its grp_id, so a group repeated
-                // across rows is inserted again and the duplicate insert is reported as a failure.
-                var groups = satData.Where(r => r.Field<int>("ntc_id") == ntcId).Select(r => r.Field<int>("grp_id")).ToList();
+                // satData has a row per frequency record, so a group repeated across rows is
+                // taken once.
+                var groups = satData.Where(r => r.Field<int>("ntc_id") == ntcId).Select(r => r.Field<int>("grp_id")).Distinct().ToList();
                 foreach (var grpId in groups)
                 {
+                    showWarning2 = false;
                     if (!DB.ExecuteNonQueryNoParamWrapper($"INSERT INTO grp SELECT {fieldDictionary["grp"]} FROM [MS Access;DATABASE={source}].grp WHERE grp_id={grpId}", target))
                     {
                         showWarning2 = true;
                     }
 
-                    // showWarning2 is never reset inside the loop, so once one group fails the
-                    // message is shown again for every later group of this notice.
+                    // showWarning2 is reset for each group, so the message names only the group
+                    // whose insert failed.
                     if (showWarning2)
                     {
                         MessageBox.Show($"Error importing table 'grp'. Possible cause - target database already contains existing record with the same grp_id={grpId}", "Error");
