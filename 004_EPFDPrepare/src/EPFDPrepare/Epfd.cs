@@ -226,7 +226,8 @@ namespace EPFDPrepare
                 AddMaskLnk(scenario, groups, "E", maskRecords, ntcId);
                 AddMaskLnk(scenario, groups, "R", maskRecords, ntcId);
 
-                DB.ExecuteWriteMasks(maskRecords, target);
+                if (!DB.ExecuteWriteMasks(maskRecords, target))
+                    throw new Exception(DB.LastError);
             }
             catch
             {
