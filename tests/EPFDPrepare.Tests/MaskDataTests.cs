@@ -1,8 +1,10 @@
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using Xunit;
 using static EPFDPrepare.Epfd;
 
@@ -18,25 +20,42 @@ namespace EPFDPrepare.Tests
         private static void SetInternal(object item, string name, object value) =>
             item.GetType().GetProperty(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(item, value);
 
-        [Fact]
-        public void MaskIdThatIsNoNumberIsRecordedAsAnError()
+        // the root element of a mask file, as the MaskUtils library names it
+        private static readonly string Root = (string)typeof(MaskUtils.Helper).Assembly.GetType("MaskUtils.MaskStrings").GetMethod("RootElement").Invoke(null, null);
+
+        private static MaskItemDetailed Read(string maskId, string lowFreq, string culture)
         {
             string file = Path.GetTempFileName();
-            File.WriteAllText(file, "<satellite_system ntc_id=\"101\" sat_name=\"S\"><pfd_mask type=\"A\" mask_id=\"7a\" low_freq_mhz=\"10700\" high_freq_mhz=\"11700\"/></satellite_system>");
+            File.WriteAllText(file, $"<{Root} ntc_id=\"101\" sat_name=\"S\"><pfd_mask type=\"A\" mask_id=\"{maskId}\" low_freq_mhz=\"{lowFreq}\" high_freq_mhz=\"11700\"/></{Root}>");
             Epfd.limits = Enumerable.Empty<DataRow>();
+            CultureInfo current = Thread.CurrentThread.CurrentCulture;
             try
             {
+                Thread.CurrentThread.CurrentCulture = new CultureInfo(culture);
                 MaskItemDetailed mask = Epfd.GetMaskData(file, out string fatal, false);
-
                 Assert.Null(fatal);
-                Assert.Contains("Mask ID is not in valid numerical format",
-                    (List<string>)typeof(MaskItemDetailed).GetProperty("_errors", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(mask));
+                return mask;
             }
             finally
             {
+                Thread.CurrentThread.CurrentCulture = current;
                 Epfd.limits = null;
                 File.Delete(file);
             }
+        }
+
+        [Fact]
+        public void MaskIdThatIsNoNumberIsRecordedAsAnError()
+        {
+            MaskItemDetailed mask = Read("7a", "10700", "en-US");
+            Assert.Contains("Mask ID is not in valid numerical format",
+                (List<string>)typeof(MaskItemDetailed).GetProperty("_errors", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(mask));
+        }
+
+        [Fact]
+        public void FractionalBandIsReadAlikeWhereTheDecimalSeparatorIsAComma()
+        {
+            Assert.Equal(10700.5, Read("7", "10700.5", "de-DE").LowFrequency);
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Windows;
@@ -128,12 +129,12 @@ namespace EPFDPrepare
       }
       double low_freq = 0.0;
       double high_freq = 0.0;
-      if (!double.TryParse(lowFreqText, out low_freq))
+      if (!double.TryParse(lowFreqText, NumberStyles.Float, CultureInfo.InvariantCulture, out low_freq))
       {
         maskItem._errors.Add("Low frequency is not in valid numerical format");
         low_freq = 0.0;
       }
-      if (!double.TryParse(highFreqText, out high_freq))
+      if (!double.TryParse(highFreqText, NumberStyles.Float, CultureInfo.InvariantCulture, out high_freq))
       {
         maskItem._errors.Add("High frequency is not in valid numerical format");
         high_freq = 0.0;
