@@ -270,6 +270,13 @@ namespace EPFDPrepare
             }
             pp.Close();
 
+            // A failed or faulted import is reported instead of the done message.
+            if (task.IsFaulted || !task.Result)
+            {
+                System.Windows.MessageBox.Show("Import of LES failed." + (task.IsFaulted ? " " + task.Exception.GetBaseException().Message : ""), "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
+
             System.Windows.MessageBox.Show("Import of LES is done!", "Done");
 
         }

@@ -244,6 +244,7 @@ namespace EPFDPrepare
                 // other row, even if the other row has extra limits.
                 foreach (var otherGroup in rangeInfos.Where(row => row.beam_name != range.beam_name && row.emi_rcp.Equals(range.emi_rcp) && row.all_ranges.Equals(range.all_ranges) && row.freq_min.Equals(range.freq_min) && row.freq_max.Equals(range.freq_max)))
                 {
+                    okGroupId = true;
                     // check if limits are identical
                     foreach (var limit in range.limits)
                     {
@@ -256,8 +257,6 @@ namespace EPFDPrepare
                         }
                     }
 
-                    // okGroupId is not reset per candidate, so after one mismatch no later
-                    // candidate is merged into this row.
                     if (okGroupId)
                     {
                         range.beam_name += $", {otherGroup.beam_name}";
@@ -442,27 +441,26 @@ namespace EPFDPrepare
             var masks_tables = DB.QueryFile_IENumerableWrapper(DB.GetTableForGivenNtcID, file, out bool success, new object[] { "mask_info", working_ntc_id });
             List<MaskInfo> maskInfos = new List<MaskInfo>();
 
-            // Any failure while reading mask rows keeps the masks read so far and drops the rest
-            // without a message.
-            try
-            {
+            // A mask row that fails to read is skipped on its own; the remaining rows are still
+            // read.
+            if (masks_tables != null)
                 foreach (var mask in masks_tables)
                 {
-                    int mask_id = mask.Field<int>("mask_id");
-
-                    maskInfos.Add(new MaskInfo
+                    try
                     {
-                        mask_id = mask_id,
-                        direction = mask.Field<string>("f_mask") == "S" ? DirSymbols["is"] : mask.Field<string>("f_mask") == "E" ? DirSymbols["up"] : DirSymbols["down"],
-                        freq_min = mask.Field<double>("freq_min") * 1000,
-                        freq_max = mask.Field<double>("freq_max") * 1000,
-                        orbitIDs = new List<int>()
-                    });
+                        int mask_id = mask.Field<int>("mask_id");
+
+                        maskInfos.Add(new MaskInfo
+                        {
+                            mask_id = mask_id,
+                            direction = mask.Field<string>("f_mask") == "S" ? DirSymbols["is"] : mask.Field<string>("f_mask") == "E" ? DirSymbols["up"] : DirSymbols["down"],
+                            freq_min = mask.Field<double>("freq_min") * 1000,
+                            freq_max = mask.Field<double>("freq_max") * 1000,
+                            orbitIDs = new List<int>()
+                        });
+                    }
+                    catch { }
                 }
-            }
-            catch
-            {
-            }
 
             var maskLink1 = DB.QueryFile_IENumerableWrapper(DB.GetTableForGivenNtcID, file, out success, new object[] { "mask_lnk1", working_ntc_id });
             var maskLink2 = DB.QueryFile_IENumerableWrapper(DB.GetTableForGivenNtcID, file, out success, new object[] { "mask_lnk2", working_ntc_id });
@@ -641,13 +639,13 @@ namespace EPFDPrepare
             var stationKeepStats = new HashSet<string>();
             var precessionStats = new HashSet<string>();
 
-            var inclinationAngles = new List<Tuple<float, double, double>>();
+            var inclinationAngles = new List<Tuple<float?, double?, double?>>();
             if (orbits != null && orbits.Any())
             {
                 // Distinct on Tuple compares by value, so orbits with identical inclination,
                 // apogee and perigee appear once. The cell shows each as
-                // apogee/perigee/inclination.
-                inclinationAngles = orbits.Select(r => new Tuple<float, double, double>(r.Field<float>("inclin_ang"), r.Field<double>("apog"), r.Field<double>("perig"))).Distinct().ToList();
+                // apogee/perigee/inclination, with a value that is not given left blank.
+                inclinationAngles = orbits.Select(r => new Tuple<float?, double?, double?>(r.Field<float?>("inclin_ang"), r.Field<double?>("apog"), r.Field<double?>("perig"))).Distinct().ToList();
 
                 foreach (var orbit in orbits)
                 {
@@ -702,22 +700,22 @@ namespace EPFDPrepare
                 return;
             }
 
-            var oper = new List<Tuple<float, float, int>>();
+            var oper = new List<Tuple<float?, float?, int?>>();
             if (opers != null && opers.Any())
             {
                 foreach (var op in opers)
                 {
 
-                    var opx = new Tuple<float, float, int>( 
-                        op.Field<float>("lat_fr"), 
-                        op.Field<float>("lat_to"), 
-                        (int)op.Field<short>("nbr_op_sat"));
+                    var opx = new Tuple<float?, float?, int?>( 
+                        op.Field<float?>("lat_fr"), 
+                        op.Field<float?>("lat_to"), 
+                        (int?)op.Field<short?>("nbr_op_sat"));
 
                     oper.Add(opx);
                 }
 
-                // Bands are sorted by their upper latitude.
-                oper.Sort((x, y) => x.Item2.CompareTo(y.Item2));
+                // Bands are sorted by their upper latitude; a value that is not given is left blank.
+                oper.Sort((x, y) => Nullable.Compare(x.Item2, y.Item2));
             }
 
             // The template reserves rows 12 to 21, which holds at most ten latitude bands. Extra
@@ -768,7 +766,7 @@ namespace EPFDPrepare
         public void Validate(int working_ntc_id, bool only97B, bool open, string database, string docFile, bool isV10 = false)
         {
             var notice = DB.QueryFile_IENumerableWrapper(DB.GetSpecificNonGEO, database, out bool success, new object[] { working_ntc_id })
-                .FirstOrDefault();
+                ?.FirstOrDefault();
 
             if (notice == null)
             {
@@ -1260,6 +1258,7 @@ namespace EPFDPrepare
                 table8.Rows[row].Cells[0].Paragraphs[0].InsertText("No records are present in Orbit table.", false, f_table_small);
                 table8.Rows[row++].Cells[0].Paragraphs[0].Alignment = Alignment.left;
                 table8.InsertRow();
+                orbits = Enumerable.Empty<DataRow>();
             }
 
             foreach (var orbit in orbits)
@@ -1306,6 +1305,7 @@ namespace EPFDPrepare
                 table8.Rows[row].Cells[0].Paragraphs[0].InsertText("No records are present in Phase table.", false, f_table_small);
                 table8.Rows[row++].Cells[0].Paragraphs[0].Alignment = Alignment.left;
                 table8.InsertRow();
+                phases = Enumerable.Empty<DataRow>();
             }
 
             foreach (var orbit in orbits)
@@ -1367,9 +1367,8 @@ namespace EPFDPrepare
             foreach (var orbit in orbits)
             {
                 short orb_id = orbit.Field<short>("orb_id");
-                // nbr_sat_pl is read without a null check. Missing values were already reported
-                // above.
-                int nbr_sat_pl = orbit.Field<short>("nbr_sat_pl");
+                // A missing nbr_sat_pl, already reported above, is counted as 0.
+                int nbr_sat_pl = orbit.IsNull("nbr_sat_pl") ? 0 : orbit.Field<short>("nbr_sat_pl");
 
                 // Counts phase rows for this orbit that carry an angle. Fewer rows than nbr_sat_pl
                 // means some satellites have no phase.
@@ -1601,7 +1600,7 @@ namespace EPFDPrepare
 
             var stationKeepStats = new HashSet<string>();
             var precessionStats = new HashSet<string>();
-            var inclinationAngles = new List<Tuple<float, double, double>>();
+            var inclinationAngles = new List<Tuple<float?, double?, double?>>();
 
             if (success && orbits != null && orbits.Any())
             {
@@ -1627,7 +1626,7 @@ namespace EPFDPrepare
                 }
 
                 var orbitsForScenario = haveOrbitDefaults ? orbits.ToList() : orbits.Where(r => linkedOrbIds.Contains(r.GetIntField("orb_id"))).ToList();
-                inclinationAngles = orbitsForScenario.Select(r => new Tuple<float, double, double>(r.Field<float>("inclin_ang"), r.Field<double>("apog_km"), r.Field<double>("perig_km"))).Distinct().ToList();
+                inclinationAngles = orbitsForScenario.Select(r => new Tuple<float?, double?, double?>(r.Field<float?>("inclin_ang"), r.Field<double?>("apog_km"), r.Field<double?>("perig_km"))).Distinct().ToList();
 
                 foreach (var orbit in orbitsForScenario)
                 {

@@ -453,7 +453,8 @@ namespace EPFDPrepare
                 UpdateMethodV10();
                 return;
             }
-            Epfd.MethodUpdate(SRSFile, noticeID, SelectedMethod.Type, ExclusionAngle);
+            // With no method selected, Y is stored, as on the V10 path.
+            Epfd.MethodUpdate(SRSFile, noticeID, SelectedMethod?.Type ?? "Y", ExclusionAngle);
             AdvanceToMethodValidation();
         }
 
