@@ -241,8 +241,9 @@ namespace EPFDPrepare
                     continue;
 
                 // The limit check is one-way. It passes when every limit of this row exists in the
-                // other row, even if the other row has extra limits.
-                foreach (var otherGroup in rangeInfos.Where(row => row.beam_name != range.beam_name && row.emi_rcp.Equals(range.emi_rcp) && row.all_ranges.Equals(range.all_ranges) && row.freq_min.Equals(range.freq_min) && row.freq_max.Equals(range.freq_max)))
+                // other row, even if the other row has extra limits. A row already absorbed is not
+                // absorbed again.
+                foreach (var otherGroup in rangeInfos.Where(row => !rangesToRemove.Contains(row) && row.beam_name != range.beam_name && row.emi_rcp.Equals(range.emi_rcp) && row.all_ranges.Equals(range.all_ranges) && row.freq_min.Equals(range.freq_min) && row.freq_max.Equals(range.freq_max)))
                 {
                     okGroupId = true;
                     // check if limits are identical
