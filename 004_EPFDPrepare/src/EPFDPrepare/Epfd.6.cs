@@ -525,9 +525,10 @@ namespace EPFDPrepare
                 return;
             }
 
-            // The present rows are kept, to be written back if the new ones cannot be written
+            // The present rows are kept, to be written back if the new ones cannot be written (an
+            // empty value comes back as 0)
             List<DbaxEpfdSatOper> old = DB.QueryFile_IENumerableWrapper(DB.GetTableForGivenNtcID, file, out bool _, "sat_oper", ntc_id)?
-                .Select(r => new DbaxEpfdSatOper { lat_fr = r.Field<float>("lat_fr"), lat_to = r.Field<float>("lat_to"), nbr_op_sat = r.Field<short>("nbr_op_sat"), ntc_id = ntc_id }).ToList();
+                .Select(r => new DbaxEpfdSatOper { lat_fr = r.Field<float?>("lat_fr") ?? 0, lat_to = r.Field<float?>("lat_to") ?? 0, nbr_op_sat = r.Field<short?>("nbr_op_sat") ?? 0, ntc_id = ntc_id }).ToList();
 
             // First delete everything for this particular system from sat_oper table
             if (old == null || !DB.ExecuteNonQueryNoParamWrapper($"DELETE FROM sat_oper WHERE ntc_id={ntc_id}", file))
