@@ -28,9 +28,8 @@ namespace EPFDPrepare.Tests
         [Fact]
         public void MaskFileBandIsReadAlikeWhereTheDecimalSeparatorIsAComma()
         {
-            string root = (string)typeof(MaskUtils.Helper).Assembly.GetType("MaskUtils.MaskStrings").GetMethod("RootElement").Invoke(null, null);
             string file = Path.GetTempFileName();
-            File.WriteAllText(file, $"<{root}><pfd_mask low_freq_mhz=\"10700.5\" high_freq_mhz=\"11700.25\"/></{root}>");
+            File.WriteAllText(file, $"<{Srs.MaskRoot}><pfd_mask low_freq_mhz=\"10700.5\" high_freq_mhz=\"11700.25\"/></{Srs.MaskRoot}>");
             CultureInfo culture = Thread.CurrentThread.CurrentCulture;
             try
             {

@@ -20,13 +20,10 @@ namespace EPFDPrepare.Tests
         private static void SetInternal(object item, string name, object value) =>
             item.GetType().GetProperty(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(item, value);
 
-        // the root element of a mask file, as the MaskUtils library names it
-        private static readonly string Root = (string)typeof(MaskUtils.Helper).Assembly.GetType("MaskUtils.MaskStrings").GetMethod("RootElement").Invoke(null, null);
-
         private static MaskItemDetailed Read(string maskId, string lowFreq, string culture)
         {
             string file = Path.GetTempFileName();
-            File.WriteAllText(file, $"<{Root} ntc_id=\"101\" sat_name=\"S\"><pfd_mask type=\"A\" mask_id=\"{maskId}\" low_freq_mhz=\"{lowFreq}\" high_freq_mhz=\"11700\"/></{Root}>");
+            File.WriteAllText(file, $"<{Srs.MaskRoot} ntc_id=\"101\" sat_name=\"S\"><pfd_mask type=\"A\" mask_id=\"{maskId}\" low_freq_mhz=\"{lowFreq}\" high_freq_mhz=\"11700\"/></{Srs.MaskRoot}>");
             Epfd.limits = Enumerable.Empty<DataRow>();
             CultureInfo current = Thread.CurrentThread.CurrentCulture;
             try

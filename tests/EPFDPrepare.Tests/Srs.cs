@@ -6,7 +6,7 @@ using Microsoft.Data.Sqlite;
 
 namespace EPFDPrepare.Tests
 {
-    /// <summary>Databases made from the shipped schema files, and direct SQL on them for set-up and checks.</summary>
+    /// <summary>Databases made from the shipped schema files, direct SQL on them for set-up and checks, and the mask root element.</summary>
     internal static class Srs
     {
         private static string Schema(string name) =>
@@ -20,6 +20,9 @@ namespace EPFDPrepare.Tests
             Exec(file, string.Concat(schemas.Select(s => File.ReadAllText(Schema(s)) + "\n")));
             return file;
         }
+
+        /// <summary>The root element of a mask file, as the MaskUtils library names it.</summary>
+        public static readonly string MaskRoot = (string)typeof(MaskUtils.Helper).Assembly.GetType("MaskUtils.MaskStrings").GetMethod("RootElement").Invoke(null, null);
 
         public static string V9() => NewDb("srs", "srs_common", "srs_v9");
         public static string V10() => NewDb("srs", "srs_common", "srs_v10");
