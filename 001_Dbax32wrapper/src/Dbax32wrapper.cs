@@ -56,9 +56,7 @@ namespace Dbax32wrapper
                 case RequestType.UpdateElev: DbaxEpfdElev.JWriteElev(DbFile, OutFile, EpfdElevs); break;
                 case RequestType.UpdateMethod: DbaxEpfdMethod.JWriteMethod(DbFile, OutFile, EpfdMethod); break;
                 case RequestType.UpdateNonGeo: DbaxEpfdDistrib.JWriteDistrib(DbFile, OutFile, EpfdDistrib); break;
-                // JWriteDistrib on DbaxEpfdSatOper inserts sat_oper rows. It does not update
-                // non_geo.
-                case RequestType.UpdateSatOper: DbaxEpfdSatOper.JWriteDistrib(DbFile, OutFile, EpfdSatOpers); break;
+                case RequestType.UpdateSatOper: DbaxEpfdSatOper.JWriteSatOper(DbFile, OutFile, EpfdSatOpers); break;
                 case RequestType.UpdateOrbits: DbaxEpfdOrbit.JWriteOrbitAltitude(DbFile, OutFile, EpfdOrbits); break;
                 case RequestType.UpdateOrbitsV10: DbaxEpfdOrbit.JWriteOrbitAltitudeV10(DbFile, OutFile, EpfdOrbits); break;
                 case RequestType.MaskOperation: DbaxMask.MaskOp(DbFile, OutFile, Mask); break;

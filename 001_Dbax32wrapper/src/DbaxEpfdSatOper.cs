@@ -18,7 +18,7 @@ namespace Dbax32wrapper
         /// Appends one sat_oper row per entry. Nothing is deleted first, so resending the same list
         /// duplicates the rows.
         /// </summary>
-        public static string JWriteDistrib(string dbFile, string jsonFile, List<DbaxEpfdSatOper> oper)
+        public static string JWriteSatOper(string dbFile, string jsonFile, List<DbaxEpfdSatOper> oper)
         {
             string message = string.Empty;
             JsonQueryOut outStream = new JsonQueryOut();

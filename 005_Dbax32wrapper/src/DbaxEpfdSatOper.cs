@@ -15,7 +15,7 @@ namespace Dbax32wrapper
         public float lat_to { get; set; }
         public int ntc_id { get; set; }
 
-        public static string JWriteDistrib(string dbFile, string jsonFile, List<DbaxEpfdSatOper> oper)
+        public static string JWriteSatOper(string dbFile, string jsonFile, List<DbaxEpfdSatOper> oper)
         {
             string errorMessage = string.Empty;
             JsonQueryOut result = new JsonQueryOut();

@@ -51,7 +51,7 @@ namespace Dbax32wrapper
                     DbaxEpfdDistrib.JWriteDistrib(this.DbFile, this.OutFile, EpfdDistrib);
                     break;
                 case RequestType.UpdateSatOper:
-                    DbaxEpfdSatOper.JWriteDistrib(this.DbFile, this.OutFile, EpfdSatOpers);
+                    DbaxEpfdSatOper.JWriteSatOper(this.DbFile, this.OutFile, EpfdSatOpers);
                     break;
                 case RequestType.UpdateOrbits:
                     DbaxEpfdOrbit.JWriteOrbitAltitude(this.DbFile, this.OutFile, EpfdOrbits);
