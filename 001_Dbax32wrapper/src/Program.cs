@@ -14,7 +14,7 @@ namespace Dbax32wrapper
             if (args.Length == 0)
             {
                 Console.WriteLine("This is a database access wrapper used by 64-bit application to read Microsoft Access database files using 32-bit Microsoft Access drivers. It is not intended to be used as a standalone application.\r\nPress any key to exit.\r\n");
-                ConsoleKeyInfo cki = Console.ReadKey();
+                Console.ReadKey();
                 return;
             }
 
