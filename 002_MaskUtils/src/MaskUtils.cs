@@ -704,13 +704,13 @@ namespace MaskUtils
             // This reuses the out variables, so from here on they describe the upper b row.
             XML.pfd_mask.by_a[latIndex].by_b[upperAlphaIndex].DeltaElevTable.FindLatInMask(deltaLongitude_or_elevation, out lowerDeltaLongVal, out upperDeltaLongVal, out lowerDeltaIndex, out upperDeltaIndex);
 
-            double upperDeltaInterY = XML.pfd_mask.by_a[latIndex].by_b[upperAlphaIndex].pfd[lowerDeltaIndex].Value;
-            double upperAlphaInterY = XML.pfd_mask.by_a[latIndex].by_b[upperAlphaIndex].pfd[upperDeltaIndex].Value;
+            double upperAlphaLowerDeltaYVal = XML.pfd_mask.by_a[latIndex].by_b[upperAlphaIndex].pfd[lowerDeltaIndex].Value;
+            double upperAlphaUpperDeltaYVal = XML.pfd_mask.by_a[latIndex].by_b[upperAlphaIndex].pfd[upperDeltaIndex].Value;
 
-            double interY = Helper.IntLinear(deltaLongitude_or_elevation, lowerDeltaLongVal, upperDeltaInterY, upperDeltaLongVal, upperAlphaInterY);
+            double upperAlphaInterY = Helper.IntLinear(deltaLongitude_or_elevation, lowerDeltaLongVal, upperAlphaLowerDeltaYVal, upperDeltaLongVal, upperAlphaUpperDeltaYVal);
             // If the b value is outside the row range, or lands on the last entry, this returns
             // one row's value unchanged.
-            double finalPFD = Helper.IntLinear(alpha_or_X_or_Azimuth, lowerAlphaVal, lowerAlphaInterY, upperAlphaVal, interY);
+            double finalPFD = Helper.IntLinear(alpha_or_X_or_Azimuth, lowerAlphaVal, lowerAlphaInterY, upperAlphaVal, upperAlphaInterY);
 
             return finalPFD;
         }
