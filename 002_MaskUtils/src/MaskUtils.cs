@@ -710,9 +710,7 @@ namespace MaskUtils
             double upperAlphaInterY = Helper.IntLinear(deltaLongitude_or_elevation, lowerDeltaLongVal, upperAlphaLowerDeltaYVal, upperDeltaLongVal, upperAlphaUpperDeltaYVal);
             // If the b value is outside the row range, or lands on the last entry, this returns
             // one row's value unchanged.
-            double finalPFD = Helper.IntLinear(alpha_or_X_or_Azimuth, lowerAlphaVal, lowerAlphaInterY, upperAlphaVal, upperAlphaInterY);
-
-            return finalPFD;
+            return Helper.IntLinear(alpha_or_X_or_Azimuth, lowerAlphaVal, lowerAlphaInterY, upperAlphaVal, upperAlphaInterY);
         }
 
 
