@@ -71,8 +71,7 @@ namespace EPFDResultsView
  
             chart1.ChartAreas.Clear();
             chart1.Legends.Clear();
-            ChartArea CA = new ChartArea();
-            chart1.ChartAreas.Add(CA);
+            chart1.ChartAreas.Add(new ChartArea());
 
             chart1.ChartAreas[0].AxisX.Interval = 10;
             chart1.ChartAreas[0].AxisX.IntervalAutoMode = IntervalAutoMode.VariableCount;
