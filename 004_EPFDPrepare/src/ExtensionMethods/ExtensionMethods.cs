@@ -231,7 +231,7 @@ namespace ExtensionMethods
         /// </summary>
         public static double? GetDouble(this DataRow mRow, string field)
         {
-            double? value = (double?)null;
+            double? value = null;
 
             if (!mRow.IsNull(field))
             {
@@ -277,7 +277,7 @@ namespace ExtensionMethods
 
         public static float? GetFloat(this DataRow mRow, string field)
         {
-            float? value = (float?)null;
+            float? value = null;
 
             // A double beyond float range becomes infinity when narrowed.
             if (!mRow.IsNull(field))
