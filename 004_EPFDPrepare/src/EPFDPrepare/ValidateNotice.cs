@@ -44,8 +44,8 @@ namespace EPFDPrepare
         /// </summary>
         public List<GrpInfo> CreateApplicableLimits(string file, int working_ntc_id, bool only97B)
         {
-            var grpIdsTables = DB.QueryFile_IENumerableWrapper(DB.GetNoticeDateRcv, file, out bool success, new object[] { working_ntc_id });
-            if (!success || grpIdsTables == null)
+            var noticeTables = DB.QueryFile_IENumerableWrapper(DB.GetNoticeDateRcv, file, out bool success, new object[] { working_ntc_id });
+            if (!success || noticeTables == null)
             {
                 System.Windows.MessageBox.Show("Error getting record from the database " + file, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                 return new List<GrpInfo>();
@@ -53,18 +53,18 @@ namespace EPFDPrepare
 
             // Notice-level receive date, used when a group has neither d_prot_eff nor its own
             // d_rcv.
-            DateTime d_rcv = grpIdsTables.First().Field<DateTime>("d_rcv");
+            DateTime d_rcv = noticeTables.First().Field<DateTime>("d_rcv");
             // ntf_rsn "N" changes both the date used for each group and which limits apply (see
             // below).
-            bool ntf_rsn_o19 = grpIdsTables.First().Field<string>("ntf_rsn").Equals("N");
+            bool ntf_rsn_o19 = noticeTables.First().Field<string>("ntf_rsn").Equals("N");
 
             mindate = DateTime.Now;
 
             List<GrpInfo> grpInfos = new List<GrpInfo>();
-            var grpIdsTables2 = DB.QueryFile_IENumerableWrapper(DB.GetGrpIdsFromNotice, file, out success, new object[] { working_ntc_id });
+            var grpIdsTables = DB.QueryFile_IENumerableWrapper(DB.GetGrpIdsFromNotice, file, out success, new object[] { working_ntc_id });
 
-            if (grpIdsTables2 != null)
-                foreach (var grp in grpIdsTables2)
+            if (grpIdsTables != null)
+                foreach (var grp in grpIdsTables)
                 {
                     string emi_rcp = grp.Field<string>("emi_rcp");
                     string beam_name = grp.Field<string>("beam_name").Trim();
@@ -86,10 +86,10 @@ namespace EPFDPrepare
                     if (date < mindate)
                         mindate = date;
 
-                    var grpIdsTables3 = DB.QueryFile_IENumerableWrapper(DB.GetFreqsFromFreq, file, out success, new object[] { grp_id });
+                    var freqTables = DB.QueryFile_IENumerableWrapper(DB.GetFreqsFromFreq, file, out success, new object[] { grp_id });
 
-                    if (grpIdsTables3 != null)
-                        foreach (var freq in grpIdsTables3)
+                    if (freqTables != null)
+                        foreach (var freq in freqTables)
                         {
                             // A limit applies when its band strictly overlaps the frequency
                             // record. Bands that only touch at an edge are excluded: a 10-12 limit
@@ -249,9 +249,9 @@ namespace EPFDPrepare
                     // check if limits are identical
                     foreach (var limit in range.limits)
                     {
-                        var limita = otherGroup.limits.Where(row => row.direction.Equals(limit.direction) && row.rf_band_wdth.Equals(limit.rf_band_wdth) && row.rr_reference.Equals(limit.rr_reference)).Any();
+                        var limitFound = otherGroup.limits.Where(row => row.direction.Equals(limit.direction) && row.rf_band_wdth.Equals(limit.rf_band_wdth) && row.rr_reference.Equals(limit.rr_reference)).Any();
 
-                        if (!limita)
+                        if (!limitFound)
                         {
                             okGroupId = false;
                             break;
@@ -379,7 +379,7 @@ namespace EPFDPrepare
             // Descending order writes "R" groups before "E" groups.
             foreach (var direction in grpInfos.Select(r => r.emi_rcp).OrderByDescending(r => r).Distinct())
             {
-                Dictionary<string, Dictionary<double, Dictionary<double, List<string>>>> cur_EIRP = new Dictionary<string, Dictionary<double, Dictionary<double, List<string>>>>();
+                Dictionary<string, Dictionary<double, Dictionary<double, List<string>>>> beamsByElev = new Dictionary<string, Dictionary<double, Dictionary<double, List<string>>>>();
 
                 foreach (var beam in grpInfos.Where(r => r.emi_rcp.Equals(direction)).Select(r => r.beam_name).OrderByDescending(r => r).Distinct())
                 {
@@ -392,24 +392,24 @@ namespace EPFDPrepare
 
                             string sEl = !elev.HasValue ? "empty" : elev.ToString();
 
-                            if (!cur_EIRP.ContainsKey(sEl))
+                            if (!beamsByElev.ContainsKey(sEl))
                             {
-                                cur_EIRP.Add(sEl, new Dictionary<double, Dictionary<double, List<string>>>());
+                                beamsByElev.Add(sEl, new Dictionary<double, Dictionary<double, List<string>>>());
                             }
-                            if (!cur_EIRP[sEl].ContainsKey(grp_min))
+                            if (!beamsByElev[sEl].ContainsKey(grp_min))
                             {
-                                cur_EIRP[sEl].Add(grp_min, new Dictionary<double, List<string>>());
+                                beamsByElev[sEl].Add(grp_min, new Dictionary<double, List<string>>());
                             }
-                            if (!cur_EIRP[sEl][grp_min].ContainsKey(grp_max))
+                            if (!beamsByElev[sEl][grp_min].ContainsKey(grp_max))
                             {
-                                cur_EIRP[sEl][grp_min].Add(grp_max, new List<string>());
+                                beamsByElev[sEl][grp_min].Add(grp_max, new List<string>());
                             }
-                            cur_EIRP[sEl][grp_min][grp_max].Add(beam);
+                            beamsByElev[sEl][grp_min][grp_max].Add(beam);
                         }
                     }
                 }
 
-                foreach (var elev in cur_EIRP)
+                foreach (var elev in beamsByElev)
                 {
                     foreach (var freqs in elev.Value)
                     {
@@ -988,22 +988,22 @@ namespace EPFDPrepare
             Table table5 = doc.Tables[7];
             int row = 0;
 
-            var or1NonGeo = DB.QueryFile_IENumerableWrapper(DB.GetTableForGivenNtcID, file, out bool success, new object[] { "non_geo", ntc_id });
+            var nongeoTables = DB.QueryFile_IENumerableWrapper(DB.GetTableForGivenNtcID, file, out bool success, new object[] { "non_geo", ntc_id });
             if (!success)
             {
                 System.Windows.Forms.MessageBox.Show($"Error reading non_geo table. Problem with the working database. {ntc_id}", "Error");
                 return;
             }
 
-            if (or1NonGeo == null || or1NonGeo.Count() == 0)
+            if (nongeoTables == null || nongeoTables.Count() == 0)
             {
                 System.Windows.Forms.MessageBox.Show($@"Fatal Error. No record is present in Non_geo table for the selected Notice ID. Please, run SpaceCap to see the data is complete. {ntc_id}", "Error");
                 return;
             }
 
             string fxzone = "";
-            if (!or1NonGeo.First().IsNull("f_x_zone"))
-                fxzone = or1NonGeo.First().Field<string>("f_x_zone").ToUpper();
+            if (!nongeoTables.First().IsNull("f_x_zone"))
+                fxzone = nongeoTables.First().Field<string>("f_x_zone").ToUpper();
 
             if (!fxzone.Equals("Y") && !fxzone.Equals("N"))
             {
@@ -1013,7 +1013,7 @@ namespace EPFDPrepare
                 table5.InsertRow();
             }
 
-            if (or1NonGeo.First().IsNull("x_zone"))
+            if (nongeoTables.First().IsNull("x_zone"))
             {
                 table5.Rows[row].Cells[0].Paragraphs[0].InsertText("No exclusion angle is provided.", false, f_table_small);
                 table5.Rows[row++].Cells[0].Paragraphs[0].Alignment = Alignment.left;
@@ -1070,12 +1070,11 @@ namespace EPFDPrepare
                 table6.InsertRow();
             }
 
-            // Despite its name, f_nbr_sat_td holds avg_dist here.
-            float f_nbr_sat_td = 0;
+            float f_avg_dist = 0;
             double f_density = 0;
             if (!nongeoTables.First().IsNull("avg_dist"))
             {
-                f_nbr_sat_td = nongeoTables.First().Field<float>("avg_dist");
+                f_avg_dist = nongeoTables.First().Field<float>("avg_dist");
             }
             else
             {
@@ -1096,10 +1095,10 @@ namespace EPFDPrepare
             }
 
             // formula Sat = Ae*density = pi*d² *density -> formula (1.1)
-            var Ae = (f_nbr_sat_td * f_nbr_sat_td) * f_density;
+            var Ae = (f_avg_dist * f_avg_dist) * f_density;
             // d² cancels, so iSat = π·10E5·density = π·1e6·density. Example: density 0.001 gives
             // about 3141, which exceeds 1000 and is flagged.
-            var iSat = (int)((Math.PI * 10E5) / (f_nbr_sat_td * f_nbr_sat_td) * Ae);
+            var iSat = (int)((Math.PI * 10E5) / (f_avg_dist * f_avg_dist) * Ae);
             
             if (iSat > 1000)
             {
@@ -1562,33 +1561,33 @@ namespace EPFDPrepare
         /// </summary>
         private void PutCommonDataV10(int ntc, ScenarioEdit s, Table common, string file)
         {
+            string minElev = "Not defined";
             string AEP69_4 = "Not defined";
             string X_angle = "Not defined";
-            string xDen = "Not defined";
             string density = "Not defined";
             string avgDist = "Not defined";
             string nbrSatTd = "Not defined";
 
             if (s != null)
             {
-                if (s.MinElev.HasValue) AEP69_4 = s.MinElev.Value.ToString();
+                if (s.MinElev.HasValue) minElev = s.MinElev.Value.ToString();
 
                 //V10: only the footprint cross-section angle ('Y') is allowed
-                if (string.IsNullOrWhiteSpace(s.FXZone)) X_angle = "Not defined";
-                else if (s.FXZone.Trim().ToUpper() == "Y") X_angle = "Y - topocentric angle (earth based)";
-                else X_angle = $"Invalid ('{s.FXZone.Trim()}') - only 'Y' is accepted in SNS v10";
+                if (string.IsNullOrWhiteSpace(s.FXZone)) AEP69_4 = "Not defined";
+                else if (s.FXZone.Trim().ToUpper() == "Y") AEP69_4 = "Y - topocentric angle (earth based)";
+                else AEP69_4 = $"Invalid ('{s.FXZone.Trim()}') - only 'Y' is accepted in SNS v10";
 
-                if (s.XZone.HasValue) xDen = s.XZone.Value.ToString();
+                if (s.XZone.HasValue) X_angle = s.XZone.Value.ToString();
                 if (s.NbrSatTd.HasValue) nbrSatTd = s.NbrSatTd.Value.ToString();
                 if (s.AvgDist.HasValue) avgDist = s.AvgDist.Value.ToString();
                 if (s.Density.HasValue) density = s.Density.Value.ToString();
             }
 
-            common.Rows[2].Cells[0].Paragraphs[0].InsertText(AEP69_4, false, f_table_very_small);
+            common.Rows[2].Cells[0].Paragraphs[0].InsertText(minElev, false, f_table_very_small);
             common.Rows[2].Cells[0].Paragraphs[0].Alignment = Alignment.center;
-            common.Rows[2].Cells[1].Paragraphs[0].InsertText(X_angle, false, f_table_very_small);
+            common.Rows[2].Cells[1].Paragraphs[0].InsertText(AEP69_4, false, f_table_very_small);
             common.Rows[2].Cells[1].Paragraphs[0].Alignment = Alignment.center;
-            common.Rows[2].Cells[2].Paragraphs[0].InsertText(xDen, false, f_table_very_small);
+            common.Rows[2].Cells[2].Paragraphs[0].InsertText(X_angle, false, f_table_very_small);
             common.Rows[2].Cells[2].Paragraphs[0].Alignment = Alignment.center;
             common.Rows[8].Cells[0].Paragraphs[0].InsertText(density, false, f_table_very_small);
             common.Rows[8].Cells[0].Paragraphs[0].Alignment = Alignment.center;
