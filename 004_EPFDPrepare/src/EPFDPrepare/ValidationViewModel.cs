@@ -34,7 +34,7 @@ namespace EPFDPrepare
             System.Windows.Media.Brushes.Transparent;
 
         // Screen visiting order for V10 navigation; index into it by the stored tab number.
-        private static readonly int[] V10Order = { Tab_Notice_Selection, Tab_Groups, Tab_Method, Tab_Pop, Tab_Nco, Tab_MASK, Tab_Frequencies, Tab_Coverage, Tab_Validation_Errors, Tab_Summary };
+        private static readonly int[] V10Order = { Tab_Notice_Selection, Tab_Groups, Tab_Method, Tab_Pop, Tab_Nco, Tab_MASK, Tab_Frequencies, Tab_Coverage, Tab_Orbits, Tab_Summary };
 
         private string SRSFile;
         private int noticeID;
@@ -87,7 +87,7 @@ namespace EPFDPrepare
         const int Tab_Method = 3;
         const int Tab_Pop = 4;
         const int Tab_Nco = 5;
-        const int Tab_Validation_Errors = 6;
+        const int Tab_Orbits = 6;
         const int Tab_Summary = 7;
         const int Tab_Frequencies = 8;
         const int Tab_Coverage = 9;
@@ -850,7 +850,7 @@ namespace EPFDPrepare
                 case Tab_MASK:     return MaskResult().Any(kv => kv.Value.Items.Count > 0);
                 case Tab_Frequencies: return OverlapResult().Any(kv => kv.Value.Items.Count > 0);
                 case Tab_Coverage: return CoverageResult().Count > 0;
-                case Tab_Validation_Errors: return Epfd.ValidateOrbitsV10Status(SRSFile, noticeID).Items.Count > 0;
+                case Tab_Orbits: return Epfd.ValidateOrbitsV10Status(SRSFile, noticeID).Items.Count > 0;
                 default:           return true;   // Notices, Summary: always shown
             }
         }
@@ -1416,7 +1416,7 @@ namespace EPFDPrepare
                     this.SelectedValTab++;
                     break;
 
-                case Tab_Validation_Errors:
+                case Tab_Orbits:
                     // The orbit page is never folded into val_error_global, so its own flag is
                     // checked here.
                     if (val_error_global || val_error_page)
@@ -1506,7 +1506,7 @@ namespace EPFDPrepare
                 case Tab_MASK: AdvanceToMaskValidation(); RefreshScenarioStatuses(Tab_MASK); break;
                 case Tab_Frequencies: AdvanceToOverlapValidation(); break;
                 case Tab_Coverage: AdvanceToCoverageValidation(); break;
-                case Tab_Validation_Errors: AdvanceToOrbitValidation(); break;
+                case Tab_Orbits: AdvanceToOrbitValidation(); break;
                 case Tab_Summary: ValidationSummary = val_error_global || val_error_page ? "Validation error(s) found." : "Press 'Next' to advance to the next step."; break;
             }
         }
