@@ -24,13 +24,13 @@ namespace EPFDPrepare
 
 			_label = Label;
             CreateSummaryCommand = new RelayCommand(CreateSummary);
-			ChangeDBCommand = new RelayCommand(ChangeAntennaDB);
+			ChangeDBCommand = new RelayCommand(ChangeSourceDB);
 
 
 		}
 
 		public ICommand ChangeDBCommand { get; set; }
-		private void ChangeAntennaDB(object parameter)
+		private void ChangeSourceDB(object parameter)
 		{
 			FileDialogViewModel fileDialogViewModel = new FileDialogViewModel
 			{
