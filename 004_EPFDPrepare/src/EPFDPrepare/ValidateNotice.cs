@@ -468,7 +468,7 @@ namespace EPFDPrepare
 
             foreach (var mask in maskInfos.OrderBy(r => r.mask_id))
             {
-                var tables = (IEnumerable<DataRow>)null;
+                IEnumerable<DataRow> tables = null;
                 string orbits = "";
 
                 // Down and inter-satellite masks take their orbit links from mask_lnk1, and up

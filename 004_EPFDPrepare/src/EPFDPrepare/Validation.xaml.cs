@@ -37,7 +37,7 @@ namespace EPFDPrepare
                 var textBox = (System.Windows.Controls.TextBox)e.EditingElement;
                 // Empty or unparseable text is ignored. Parsing uses the current culture, so "1,5"
                 // and "1.5" differ by locale.
-                if (!string.IsNullOrEmpty((string)textBox.Text))
+                if (!string.IsNullOrEmpty(textBox.Text))
                     if (float.TryParse(textBox.Text, out float v))
                         vvm.FillElevationAngle(v);
             }

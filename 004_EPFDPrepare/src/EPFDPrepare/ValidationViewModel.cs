@@ -964,14 +964,14 @@ namespace EPFDPrepare
             // Selects the first scenario, or id 0 when none were loaded.
             selectedScenarioId = v10Scenarios.FirstOrDefault()?.ScenarioId ?? 0;
             foreach (var sb in Scenarios)
-                sb.IsSelected = ((short)sb.ScenId) == selectedScenarioId;
+                sb.IsSelected = sb.ScenId == selectedScenarioId;
         }
 
         private void SelectScenario(short id)
         {
             selectedScenarioId = id;
             foreach (var sb in Scenarios)
-                sb.IsSelected = ((short)sb.ScenId) == id;
+                sb.IsSelected = sb.ScenId == id;
             ReloadCurrentScreenForScenario();
 
         }
