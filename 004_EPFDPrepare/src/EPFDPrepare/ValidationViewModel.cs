@@ -311,11 +311,7 @@ namespace EPFDPrepare
             // Switch the UI so that the user cannot try to re-run validation while it is already running
             // Restore UI control state after validation has completed
             this.ControlsEnabled = false;
-            var task = Epfd.ValidateMask(SRSFile, noticeID, maskCheckEnabled);
-            await task;
-            // The task has completed after the await, so Result returns at once without blocking.
-            var (errors, result) = task.Result;
-            maskErrors = errors; valResult = result;
+            (maskErrors, valResult) = await Epfd.ValidateMask(SRSFile, noticeID, maskCheckEnabled);
             this.ControlsEnabled = true;
 
             // Every result except a clean default with no messages keeps the page flagged,
