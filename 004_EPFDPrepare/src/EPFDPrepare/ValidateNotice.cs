@@ -104,7 +104,6 @@ namespace EPFDPrepare
                                 if (rr_reference.Contains("9.7A") || !rr_reference.Contains("9.7B") & only97B)
                                     continue;
 
-                                // changed the limits date
                                 DateTime valid_from = limit.IsNull("valid_from") ? new DateTime(1899, 1, 1) : limit.Field<DateTime>("valid_from");
 
                                 // A limit carrying this particular valid_from is compared using an
