@@ -14,7 +14,7 @@ namespace EPFDPrepare
         private readonly string setupExe;
         private readonly Version available;
 
-        public bool IsUpdateAvaiable { get; }
+        public bool IsUpdateAvailable { get; }
 
         /// <param name="setupExe">Path of the setup program.</param>
         /// <param name="exeName">File name of the installed program, in the program's folder.</param>
@@ -24,10 +24,10 @@ namespace EPFDPrepare
             if (!File.Exists(setupExe))
                 return;
             available = FileVersion(setupExe);
-            IsUpdateAvaiable = available > FileVersion(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, exeName));
+            IsUpdateAvailable = available > FileVersion(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, exeName));
         }
 
-        public string GetAvaiableVersion()
+        public string GetAvailableVersion()
         {
             return available?.ToString();
         }

@@ -46,9 +46,9 @@ namespace EPFDPrepare
             {
                 string zipfile = @"m:\ZENVINO\CSS\Software\EPFDPrepareSetup.exe";
                 CheckUpdate cu = new CheckUpdate(zipfile, "EPFDPrepare.exe");
-                if (cu.IsUpdateAvaiable == true)
+                if (cu.IsUpdateAvailable == true)
                 {
-                    if (MessageBox.Show($"New version is available. New assembly version is: {cu.GetAvaiableVersion()}. \r\n\nDo you want to update?",
+                    if (MessageBox.Show($"New version is available. New assembly version is: {cu.GetAvailableVersion()}. \r\n\nDo you want to update?",
                         "Input required", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
                     {
                         cu.ExecuteUpdate();
