@@ -75,23 +75,23 @@ namespace EPFDPrepare
             {
                 bool isDbOpen;
                 var maskInfo = PopulateMaskInfo(DB.QueryFile_IENumerableWrapper(DB.GetScenarioMasksInfo, dbFile, out isDbOpen, noticeId), noticeId);
-                var masks = DB.QueryFile_IENumerableWrapper(DB.GetAllScenarios, dbFile, out isDbOpen, noticeId);
-                if (masks!= null)
+                var scenarios = DB.QueryFile_IENumerableWrapper(DB.GetAllScenarios, dbFile, out isDbOpen, noticeId);
+                if (scenarios!= null)
                 {
-                    foreach (var mask in masks)
+                    foreach (var scenario in scenarios)
                     {
                         // Nullable numeric columns become NaN, which is what HasMinElev,
                         // HasPopulation and HasExclusionZone test. A null nbr_sat_td becomes 0
                         // instead, so it cannot be told apart from a stored zero.
                         var im = new ImportScenario()
                         {
-                            ScenarioId = mask.Field<Int16>("scen_id"),
-                            ScenarioName = mask.Field<string>("scen_name"),
-                            XZone = mask.IsNull("x_zone") ? double.NaN : mask.Field<float>("x_zone"),
-                            MinElev = mask.IsNull("elev_min") ? double.NaN : mask.Field<float>("elev_min"),
-                            NbrSatTd = mask.IsNull("nbr_sat_td") ? 0 : mask.Field<Int32>("nbr_sat_td"),
-                            Distance = mask.IsNull("avg_dist") ? double.NaN : mask.Field<float>("avg_dist"),
-                            Density = mask.IsNull("density") ? double.NaN : mask.Field<double>("density"),
+                            ScenarioId = scenario.Field<Int16>("scen_id"),
+                            ScenarioName = scenario.Field<string>("scen_name"),
+                            XZone = scenario.IsNull("x_zone") ? double.NaN : scenario.Field<float>("x_zone"),
+                            MinElev = scenario.IsNull("elev_min") ? double.NaN : scenario.Field<float>("elev_min"),
+                            NbrSatTd = scenario.IsNull("nbr_sat_td") ? 0 : scenario.Field<Int32>("nbr_sat_td"),
+                            Distance = scenario.IsNull("avg_dist") ? double.NaN : scenario.Field<float>("avg_dist"),
+                            Density = scenario.IsNull("density") ? double.NaN : scenario.Field<double>("density"),
                             _maskLink = new List<MaskLink>(),
                             Color = Brushes.Black,
                             UpFreqRanges = new List<FreqRangeItem>(),
@@ -118,7 +118,7 @@ namespace EPFDPrepare
                             }
                         }
                         //Read down link masks
-                        var localmasks = DB.QueryFile_IENumerableWrapper(DB.GetScenarioAssignedMasksDown, dbFile, out isDbOpen, noticeId, im.ScenarioId);
+                        var downMasks = DB.QueryFile_IENumerableWrapper(DB.GetScenarioAssignedMasksDown, dbFile, out isDbOpen, noticeId, im.ScenarioId);
 
                         //Read up link masks
                         var upMasks = DB.QueryFile_IENumerableWrapper(DB.GetScenarioAssignedMasksUp, dbFile, out isDbOpen, noticeId, im.ScenarioId);
@@ -128,9 +128,9 @@ namespace EPFDPrepare
                         {
                             PopulateMaskLink(upMasks, im);
                         }
-                        if (localmasks != null && localmasks.Any())
+                        if (downMasks != null && downMasks.Any())
                         {
-                            PopulateMaskLink(localmasks, im);
+                            PopulateMaskLink(downMasks, im);
                         }
                         var localNcoRanges = DB.QueryFile_IENumerableWrapper(DB.GetScenarioNcoRanges, dbFile, out isDbOpen, noticeId, im.ScenarioId);
                         if (localNcoRanges != null)

@@ -391,7 +391,7 @@ namespace EPFDPrepare
             {
                 // Reading the file doubles as a format check: any exception here keeps the
                 // previous SRSDB and NoticeID.
-                var recordo = DB.QueryFile_IENumerableWrapper(DB.GetNonGEO, fdvm.FileName, out bool checkpoint);
+                var notices = DB.QueryFile_IENumerableWrapper(DB.GetNonGEO, fdvm.FileName, out _);
                 decimal dbver = DB.GetVersionDB(fdvm.FileName);
 
                 // Version 0 passes silently with 8, 9 and 9.1; any other version only warns and is
@@ -408,8 +408,8 @@ namespace EPFDPrepare
 
                 // NoticeID is set only when exactly one non-GEO record exists; with none or
                 // several the previous id stays.
-                if (recordo != null && recordo.Count() == 1)
-                    Options.NoticeID = recordo.First().Field<int>("ntc_id");
+                if (notices != null && notices.Count() == 1)
+                    Options.NoticeID = notices.First().Field<int>("ntc_id");
 
 
                 // Assigned last, so a failed read above leaves the earlier choice in place.
