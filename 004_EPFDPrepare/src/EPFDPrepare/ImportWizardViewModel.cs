@@ -60,11 +60,11 @@ namespace EPFDPrepare
             // single pair, widening range i and dropping range j, then starts over. For example, E
             // 10.7-11.7 and E 11.7-12.75 become E 10.7-12.75. Ranges of opposite direction are
             // never merged.
-            bool irredundancy = true;
+            bool merged = true;
             int toBeRemoved = 0;
-            while (irredundancy)
+            while (merged)
             {
-                irredundancy = false;
+                merged = false;
                 for (int i = 0; i < mergedLst.Count; i++)
                 {
                     for (int j = 0; j < mergedLst.Count; j++)
@@ -79,7 +79,7 @@ namespace EPFDPrepare
                             if ((m.min == n.max) || (m.max == n.min)
                                 || (n.min < m.max && n.max > m.min) || (m.min < n.max && m.max > n.min))
                             {
-                                irredundancy = true;
+                                merged = true;
                                 m.min = Math.Min(m.min, n.min);
                                 m.max = Math.Max(m.max, n.max);
                                 // Only the index is recorded here. Removal waits until both loops
@@ -90,13 +90,13 @@ namespace EPFDPrepare
                             }
                         }
                     }
-                    if (irredundancy)
+                    if (merged)
                         break;
                 }
 
-                // When a pass finds no pair, irredundancy stays false and the while loop ends. The
+                // When a pass finds no pair, merged stays false and the while loop ends. The
                 // list is then free of overlapping or touching ranges within each direction.
-                if (irredundancy)
+                if (merged)
                 {
                     mergedLst.RemoveAt(toBeRemoved);
                 }
@@ -500,7 +500,7 @@ namespace EPFDPrepare
         {
             OrbitGridEntries = lst;
             OrbitGridView = GetOrbitGridCollectionView(lst);
-            OrbitGridView.Filter = OnFilterSNSData;
+            OrbitGridView.Filter = OnFilterOrbitData;
             
             OnPropertyChanged("OrbitGridView");
         }
@@ -508,7 +508,7 @@ namespace EPFDPrepare
         /// <summary>
         /// No orbit row is ever filtered out.
         /// </summary>
-        private bool OnFilterSNSData(object obj)
+        private bool OnFilterOrbitData(object obj)
         {
             OrbitItem data_obj = (OrbitItem)obj;
             return true;
@@ -1466,8 +1466,8 @@ namespace EPFDPrepare
                 return;
             }
             // Needs a selected notice as well as a selected mask row.
-            MaskOrbit order = new MaskOrbit(SelectedNotice.NoticeID, tempSRSFile, SelectedMaskItem);
-            order.ShowDialog();
+            MaskOrbit dialog = new MaskOrbit(SelectedNotice.NoticeID, tempSRSFile, SelectedMaskItem);
+            dialog.ShowDialog();
             OnPropertyChanged(nameof(SelectedMaskItem));
         }
 
@@ -1515,11 +1515,11 @@ namespace EPFDPrepare
             List<Freq> mergedLst = Epfd.MaskData.Select(row => new Freq { min = row.LowFrequency, max = row.HighFrequency, dir = row.Type == Epfd.MaskType.EIRP_ES ? "R" : "E" }).ToList();
             mergedLst = mergedLst.Distinct().ToList();
 
-            bool irredundancy = true;
+            bool merged = true;
             int toBeRemoved = 0;
-            while (irredundancy)
+            while (merged)
             {
-                irredundancy = false;
+                merged = false;
                 for (int i = 0; i < mergedLst.Count; i++)
                 {
                     for (int j = 0; j < mergedLst.Count; j++)
@@ -1534,7 +1534,7 @@ namespace EPFDPrepare
                             // 11.7-12.75 remain two ranges.
                             if ((m.min >= n.min && m.max <= n.max) || (n.min >= m.min && n.max <= m.max))
                             {
-                                irredundancy = true;
+                                merged = true;
                                 m.min = Math.Min(m.min, n.min);
                                 m.max = Math.Max(m.max, n.max);
                                 toBeRemoved = j;
@@ -1542,11 +1542,11 @@ namespace EPFDPrepare
                             }
                         }
                     }
-                    if (irredundancy)
+                    if (merged)
                         break;
                 }
 
-                if (irredundancy)
+                if (merged)
                 {
                     mergedLst.RemoveAt(toBeRemoved);
                 }
@@ -1841,13 +1841,13 @@ namespace EPFDPrepare
         /// Human-readable account of which orbital planes a mask link covers: the orbital planes
         /// of the notice, and 'other arcs of the OSG' (orbit id -1).
         /// </summary>
-        private static string DescribeAssignedOrbits(MaskLink f)
+        private static string DescribeAssignedOrbits(MaskLink link)
         {
             // An orbit id of -1 stands for other arcs of the OSG. It is kept apart from the real
             // plane ids, which are listed on their own.
-            bool other = f.OrbitId != null && f.OrbitId.Contains(-1);
-            IEnumerable<int> planes = f.OrbitId?.Where(o => o != -1);
-            return OrbitMask.DescribeAssignment(other, planes, f.OrbitSatId);
+            bool other = link.OrbitId != null && link.OrbitId.Contains(-1);
+            IEnumerable<int> planes = link.OrbitId?.Where(o => o != -1);
+            return OrbitMask.DescribeAssignment(other, planes, link.OrbitSatId);
         }
 
         private void AdvanceToOrbits()
@@ -1870,7 +1870,7 @@ namespace EPFDPrepare
 
         private System.Collections.ObjectModel.ObservableCollection<OrbitItem> GetOrbitsCollection()
         {
-            IEnumerable<System.Data.DataRow> result = DB.QueryFile_IENumerableWrapper(DB.GetOrbits, DBFile, out bool _orbits, NoticeID);
+            IEnumerable<System.Data.DataRow> result = DB.QueryFile_IENumerableWrapper(DB.GetOrbits, DBFile, out _, NoticeID);
             System.Collections.ObjectModel.ObservableCollection<OrbitItem> collection = new System.Collections.ObjectModel.ObservableCollection<OrbitItem>();
 
             if (result != null)
