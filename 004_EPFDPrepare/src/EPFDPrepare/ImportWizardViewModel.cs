@@ -1833,8 +1833,7 @@ namespace EPFDPrepare
                 
             }
 
-            var theList = new System.Windows.Data.ListCollectionView(scnList);
-            return theList;
+            return new System.Windows.Data.ListCollectionView(scnList);
         }
 
         /// <summary>

@@ -614,8 +614,7 @@ namespace EPFDPrepare
 
         private void ShowVersionHistory(object parameter)
         {
-            var viewModel = new WhatsNewAnnounceViewModel();
-            var view = new WhatsNewAnnounce(viewModel);
+            var view = new WhatsNewAnnounce(new WhatsNewAnnounceViewModel());
             view.Owner = main;
             view.ShowDialog();
         }
