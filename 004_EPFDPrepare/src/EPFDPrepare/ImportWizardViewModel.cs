@@ -330,8 +330,7 @@ namespace EPFDPrepare
             // Hides the generate-options choice on the summary page for this path.
             ShowGenerateChoice = false;
             AdvanceToFinish();
-            // Tab 7 is the summary/finish page.
-            SelectedTab = 7;
+            SelectedTab = ImportWizardTab.Finish;
         }
 
         /// <summary>
@@ -347,7 +346,7 @@ namespace EPFDPrepare
             if (ScenarioItems.Count > 0)
             {
                 if (MessageBox.Show("Scenarios have been found. \r\nDo you want to create groups from existing scenario(s)?", "Import Groups", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
-                    return 6;
+                    return ImportWizardTab.GenerateFromScenario;
             }
 
             FreqItems = new System.Collections.ObjectModel.ObservableCollection<FreqRangeItem>();
@@ -389,7 +388,7 @@ namespace EPFDPrepare
             CanContinue = true;
             // CanContinue is set before the grid is assigned.
             AssignGroupsDataGrid(GroupCollection);
-            return 2;
+            return ImportWizardTab.SelectGroups;
         }
 
         /// <summary>
@@ -837,7 +836,7 @@ namespace EPFDPrepare
             CanGoBack = false;
             CanFinish = false;
             CanCancel = true;
-            SelectedTab = 0;
+            SelectedTab = ImportWizardTab.SelectSource;
 
             useImportScenario = false;
 
@@ -872,23 +871,23 @@ namespace EPFDPrepare
         /// </summary>
         private void Prev(object parameter)
         {
-            if (SelectedTab == 4 || SelectedTab == 5 || SelectedTab == 6)
+            if (SelectedTab == ImportWizardTab.GenerateFromMasks || SelectedTab == ImportWizardTab.GenerateFromNotice || SelectedTab == ImportWizardTab.GenerateFromScenario)
             {
-                SelectedTab = 1;
+                SelectedTab = ImportWizardTab.SelectOrbits;
             }
-            else if (SelectedTab == 7)
+            else if (SelectedTab == ImportWizardTab.Finish)
             {
                 if (RBChooseWhatToImport && !useImportScenario)
-                    SelectedTab = 3;
+                    SelectedTab = ImportWizardTab.SelectEarthStations;
                 if (RBChooseWhatToImport && useImportScenario)
                 {
-                    SelectedTab = 0;
+                    SelectedTab = ImportWizardTab.SelectSource;
                     useImportScenario = false;
                 }
                 if (RBGenerateFromMasks)
-                    SelectedTab = 4;
+                    SelectedTab = ImportWizardTab.GenerateFromMasks;
                 if (RBGenerateFromNotice)
-                    SelectedTab = 5;
+                    SelectedTab = ImportWizardTab.GenerateFromNotice;
             }
             else
             {
@@ -896,7 +895,7 @@ namespace EPFDPrepare
             }
             // Back is disabled only on the first tab. Returning to an earlier page always
             // re-enables Next and disables Finish.
-            if(SelectedTab==0)
+            if(SelectedTab==ImportWizardTab.SelectSource)
                 CanGoBack = false;
             CanContinue = true;
             CanFinish = false;
@@ -912,15 +911,15 @@ namespace EPFDPrepare
             CanGoBack = true;
             switch (SelectedTab)
             {
-                case 0: //start finding orbits
+                case ImportWizardTab.SelectSource: //start finding orbits
                     useImportScenario = false;
                     // AdvanceToOrbits leaves CanContinue false when the source format is refused,
                     // which keeps the wizard on tab 0.
                     AdvanceToOrbits();
                     if (canContinue)
-                        SelectedTab = 1;
+                        SelectedTab = ImportWizardTab.SelectOrbits;
                     break;
-                case 1: //orbits are found, check values
+                case ImportWizardTab.SelectOrbits: //orbits are found, check values
                     if (OrbitsOk())
                     {
                         if (IsV10)
@@ -934,50 +933,50 @@ namespace EPFDPrepare
                             SelectedTab = AdvanceToGroups();
                             // The tab number is the only signal that the user chose scenarios.
                             // Prev, AdvanceToFinish and Finish rely on this flag.
-                            useImportScenario = SelectedTab == 6;
+                            useImportScenario = SelectedTab == ImportWizardTab.GenerateFromScenario;
                         }
                         else if (RBGenerateFromMasks)
-                            SelectedTab = 4;
+                            SelectedTab = ImportWizardTab.GenerateFromMasks;
                         else if (RBGenerateFromNotice)
                         {
                             AdvanceToNewGen();
-                            SelectedTab = 5;
+                            SelectedTab = ImportWizardTab.GenerateFromNotice;
                         }
                     }
                     break;
-                case 2: //group frequencies are found, check values
+                case ImportWizardTab.SelectGroups: //group frequencies are found, check values
                     if (GroupsOk())
                     {
                         AdvanceToES();
-                        SelectedTab = 3;
+                        SelectedTab = ImportWizardTab.SelectEarthStations;
                     }
                     break;
-                case 3: //select groups and mask id, check all values
+                case ImportWizardTab.SelectEarthStations: //select groups and mask id, check all values
                     if (ESOk())
                     {
                         AdvanceToFinish();
-                        SelectedTab = 7;
+                        SelectedTab = ImportWizardTab.Finish;
                     }
                     break;
-                case 4: //find masks, check if mask file contain full data and OK
+                case ImportWizardTab.GenerateFromMasks: //find masks, check if mask file contain full data and OK
                     if (GenMaskIsOK())
                     {
                         AdvanceToFinish();
-                        SelectedTab = 7;
+                        SelectedTab = ImportWizardTab.Finish;
                     }
                     break;
-                case 5: //generate new groups
+                case ImportWizardTab.GenerateFromNotice: //generate new groups
                     if (GenNewIsOK())
                     {
                         AdvanceToFinish();
-                        SelectedTab = 7;
+                        SelectedTab = ImportWizardTab.Finish;
                     }
                     break;
-                case 6: //generate from import scenario
+                case ImportWizardTab.GenerateFromScenario: //generate from import scenario
                     if (GenScenarioIsOK())
                     {
                         AdvanceToFinish();
-                        SelectedTab = 7;
+                        SelectedTab = ImportWizardTab.Finish;
                     }
                     break;
                 default:

@@ -184,7 +184,7 @@ namespace EPFDPrepare
             ControlsEnabled = true;
             CanContinue = true;
             CanGoBack = false;
-            SelectedTab = 0;
+            SelectedTab = Tab.Welcome;
             fileSaved = false;
             fileCreated = false;
 
@@ -243,7 +243,7 @@ namespace EPFDPrepare
         private void Prev(object parameter)
         {
             //dirty fix for validationViewModel 
-            if (selectedTab == 5) {
+            if (selectedTab == Tab.Validation) {
                 if (!validationViewModel.CanGoBackFromValidation()) {
                     return;
                 }
@@ -253,26 +253,26 @@ namespace EPFDPrepare
             {
                 switch (SelectedTab)
                 {
-                    case 2: SelectedTab = 1; break;
-                    case 3: SelectedTab = 1; break;
+                    case Tab.Import: SelectedTab = Tab.InputSRS; break;
+                    case Tab.SelectNoticeID: SelectedTab = Tab.InputSRS; break;
                     // The v10 scenario page can be reached from the import page (new database) or
                     // from the notice selection page (existing database), so Back returns to
                     // whichever came first.
-                    case 7: SelectedTab = openedExisting ? 3 : 2; break;
-                    case 8: SelectedTab = 7; AdvanceToScenariosV10(); break;
-                    case 9:
+                    case Tab.ScenariosV10: SelectedTab = openedExisting ? Tab.SelectNoticeID : Tab.Import; break;
+                    case Tab.LinkV10: SelectedTab = Tab.ScenariosV10; AdvanceToScenariosV10(); break;
+                    case Tab.ValidationV10:
                         if (validationViewModelV10.CanGoBackFromValidation())
                         {
-                            SelectedTab = 8;
+                            SelectedTab = Tab.LinkV10;
                             AdvanceToLinkV10();
                             CanContinue = true;
                         }
                         break;
                     // From the finish page (6), v10 goes back to validation, so the buttons it
                     // disabled must be turned on again.
-                    case 6: SelectedTab = 9; AdvanceToValidationV10(); CanContinue = true; CanGoBack = true; break;
+                    case Tab.Finish: SelectedTab = Tab.ValidationV10; AdvanceToValidationV10(); CanContinue = true; CanGoBack = true; break;
                 }
-                if (SelectedTab == 1) CanGoBack = false;
+                if (SelectedTab == Tab.InputSRS) CanGoBack = false;
                 return;
             }
 
@@ -281,20 +281,20 @@ namespace EPFDPrepare
             // This switch runs after the decrement, so the cases name the page being entered.
             // Masks and validation are reloaded because their state may be stale.
             switch (SelectedTab) {
-                case 0:
+                case Tab.Welcome:
                     CanGoBack = false;
                     break;
-                case 4:
+                case Tab.Link:
                     AdvanceToMasks();
                     CanContinue = true;
                     break;
-                case 5:
+                case Tab.Validation:
                     // SelectedNotice must already be set here, which ImportOk ensures on the way
                     // forward.
                     validationViewModel.ValidationStart(tempSRSFile, SelectedNotice.NoticeID);
                     CanContinue = true;
                     break;
-                case 1: case 2: case 3:
+                case Tab.InputSRS: case Tab.Import: case Tab.SelectNoticeID:
                     break;
             }
         }
@@ -312,21 +312,21 @@ namespace EPFDPrepare
             CanGoBack = true;
             switch (SelectedTab)
             {
-                case 0:
+                case Tab.Welcome:
                     ++SelectedTab;
                     break;
-                case 1:
+                case Tab.InputSRS:
                     // An opened existing database skips the import page (2) and goes straight to
                     // notice selection (3). It must hold at least one non-GSO notice.
                     if (!SelectSource()) break;
                     if (openedExisting)
                     {
                         if (!ImportOk()) break;
-                        SelectedTab = 3;
+                        SelectedTab = Tab.SelectNoticeID;
                     }
                     else ++SelectedTab;
                     break;
-                case 2:
+                case Tab.Import:
                     if (IsV10) {
                         if (working_ntc_id <= 0)
                         {
@@ -336,54 +336,54 @@ namespace EPFDPrepare
                         fileCreated = true;
                         // On the v10 path the notice selection page is skipped, because the import
                         // already chose working_ntc_id.
-                        SelectedTab = 7;
+                        SelectedTab = Tab.ScenariosV10;
                         AdvanceToScenariosV10();
                         break;
                     }
                     if (!ImportOk()) break;
                     ++SelectedTab;
                     break;
-                case 3:
+                case Tab.SelectNoticeID:
                     fileCreated = true;
                     if (IsV10) {
                         working_ntc_id = SelectedNotice.NoticeID;
                         // Asked only once per notice in a session. A second pass through tab 3
                         // must not replace the mask database chosen here.
                         OfferToExtractEmbeddedMasksV10(working_ntc_id, SelectedNotice.SatName);
-                        SelectedTab = 7;
+                        SelectedTab = Tab.ScenariosV10;
                         AdvanceToScenariosV10();
                         break;
                     }
                     ++SelectedTab;
                     AdvanceToMasks();
                     break;
-                case 7:
+                case Tab.ScenariosV10:
                     if (!SaveScenariosV10()) break;
-                    SelectedTab = 8;
+                    SelectedTab = Tab.LinkV10;
                     AdvanceToLinkV10();
                     break;
-                case 8:
+                case Tab.LinkV10:
                     if (bLinkChanged)
                     {
                         var res = MessageBox.Show("Link information has been changed. Do you want to save it?", "Confirm", MessageBoxButton.YesNo);
                         if (res == MessageBoxResult.Yes)
                             SaveLink();
                     }
-                    SelectedTab = 9;
+                    SelectedTab = Tab.ValidationV10;
                     AdvanceToValidationV10();
                     CanContinue = true;
                     // Validation may change the working copy, so it is marked unsaved again.
                     fileSaved = false;
                     break;
-                case 9:
+                case Tab.ValidationV10:
                     // Passing validation leads to the finish page (6). Navigation is locked there,
                     // and only Save or Close remain.
                     if (!validationViewModelV10.CanAdvanceAfterValidation()) break;
-                    SelectedTab = 6;
+                    SelectedTab = Tab.Finish;
                     CanContinue = false;
                     CanGoBack = false;
                     break;
-                case 4:
+                case Tab.Link:
                     if (bLinkChanged)
                     {
                         var res = MessageBox.Show("Link information has been changed. Do you want to save it?", "Confirm", MessageBoxButton.YesNo);
@@ -396,7 +396,7 @@ namespace EPFDPrepare
                     validationViewModel.ValidationStart(tempSRSFile, SelectedNotice.NoticeID);
                     fileSaved = false;
                     break;
-                case 5:
+                case Tab.Validation:
                     if (validationViewModel.CanAdvanceAfterValidation()) {
                         ++SelectedTab;
                         CanContinue = false;
@@ -428,13 +428,13 @@ namespace EPFDPrepare
         public void CheckClose() {
             var canClose = false;
             switch (SelectedTab) {
-                case 0: case 1:
+                case Tab.Welcome: case Tab.InputSRS:
                     canClose = true;
                     break;
-                case 2: case 3:
+                case Tab.Import: case Tab.SelectNoticeID:
                     canClose = false;
                     break;
-                case 4: case 8:
+                case Tab.Link: case Tab.LinkV10:
                     if (bLinkChanged)
                     {
                         var res = MessageBox.Show("Link information has been changed. Do you want to save it?", "Confirm", MessageBoxButton.YesNo);
@@ -443,7 +443,7 @@ namespace EPFDPrepare
                     }
                     canClose = false;
                     break;
-                case 5: canClose = false;
+                case Tab.Validation: canClose = false;
                     break;
             }
             if (!canClose && !fileSaved) {
@@ -461,10 +461,10 @@ namespace EPFDPrepare
         {
             bool hasWorkingDB = false;
             switch (SelectedTab) {
-                case 0: case 1:
+                case Tab.Welcome: case Tab.InputSRS:
                     hasWorkingDB = false;
                     break;
-                case 2: case 3: case 4: case 5: case 6: case 7: case 8: case 9:
+                case Tab.Import: case Tab.SelectNoticeID: case Tab.Link: case Tab.Validation: case Tab.Finish: case Tab.ScenariosV10: case Tab.LinkV10: case Tab.ValidationV10:
                     hasWorkingDB = true;
                     break;
             }
@@ -532,68 +532,68 @@ namespace EPFDPrepare
         {
             switch (SelectedTab)
             {
-                case 0: case 1: case 2:
+                case Tab.Welcome: case Tab.InputSRS: case Tab.Import:
                     // Default SRS-preparation page (open notice is a separate help page, only when file is selected)
                     System.Windows.Forms.Help.ShowHelp(null, AppDomain.CurrentDomain.BaseDirectory + "\\EPFDPrepare.chm",
                         HelpNavigator.Topic, "3.SRS-starting data preparation.htm");
                     break;
-                case 3:  // Open notice page (only when file is selected)
+                case Tab.SelectNoticeID:  // Open notice page (only when file is selected)
                     System.Windows.Forms.Help.ShowHelp(null, AppDomain.CurrentDomain.BaseDirectory + "\\EPFDPrepare.chm", 
                         HelpNavigator.Topic, "3.SRS-openingNotice.htm");
                     break;
-                case 4: // Mask linking page
+                case Tab.Link: // Mask linking page
                     System.Windows.Forms.Help.ShowHelp(null, AppDomain.CurrentDomain.BaseDirectory + "\\EPFDPrepare.chm",
                         HelpNavigator.Topic, "3.SRS-linkingMasks.htm");
                     break;
-                case 5:  // Validation page 
+                case Tab.Validation:  // Validation page 
                     switch (validationViewModel.SelectedValTab)
                     {
-                        case 0:
+                        case ValTab.Start:
                             // Start validation page
                             System.Windows.Forms.Help.ShowHelp(null, AppDomain.CurrentDomain.BaseDirectory + "\\EPFDPrepare.chm",
                                 HelpNavigator.Topic, "4.StartValidation.html");
                             break;
-                        case 1:
+                        case ValTab.Mask:
                             // Mask validation → Database integrity
                             System.Windows.Forms.Help.ShowHelp(null, AppDomain.CurrentDomain.BaseDirectory + "\\EPFDPrepare.chm",
                                 HelpNavigator.Topic, "4.ValidationMasks.html");
                             break;
-                        case 2:
+                        case ValTab.Groups:
                             // Mask validation → Group weight validation
                             System.Windows.Forms.Help.ShowHelp(null, AppDomain.CurrentDomain.BaseDirectory + "\\EPFDPrepare.chm",
                                 HelpNavigator.Topic, "4.ValidationGroups.html");
                             break;
-                        case 3:
+                        case ValTab.Method:
                             // Validation zones
                             System.Windows.Forms.Help.ShowHelp(null, AppDomain.CurrentDomain.BaseDirectory + "\\EPFDPrepare.chm",
                                 HelpNavigator.Topic, "4.ValidationZone.html");
                             break;
-                        case 4:
+                        case ValTab.Density:
                             // Distribution of apparaent azimuth page
                             System.Windows.Forms.Help.ShowHelp(null, AppDomain.CurrentDomain.BaseDirectory + "\\EPFDPrepare.chm",
                                 HelpNavigator.Topic, "4.ValidationDistr.html");
                             break;
-                        case 5:
+                        case ValTab.SatOper:
                             // Level of operation margin page
                             System.Windows.Forms.Help.ShowHelp(null, AppDomain.CurrentDomain.BaseDirectory + "\\EPFDPrepare.chm",
                                 HelpNavigator.Topic, "4.ValidationOper.html");
                             break;
-                        case 6:
+                        case ValTab.Orbit:
                             // Validation orbits page
                             System.Windows.Forms.Help.ShowHelp(null, AppDomain.CurrentDomain.BaseDirectory + "\\EPFDPrepare.chm",
                                 HelpNavigator.Topic, "4.ValidationOrbits.html");
                             break;
                     }
                     break;
-                case 7: // V10 scenarios/frequency page
+                case Tab.ScenariosV10: // V10 scenarios/frequency page
                     System.Windows.Forms.Help.ShowHelp(null, AppDomain.CurrentDomain.BaseDirectory + "\\EPFDPrepare.chm",
                         HelpNavigator.Topic, "5.V10-scenarios.html");
                     break;
-                case 8: // V10 image-link + quantisation page
+                case Tab.LinkV10: // V10 image-link + quantisation page
                     System.Windows.Forms.Help.ShowHelp(null, AppDomain.CurrentDomain.BaseDirectory + "\\EPFDPrepare.chm",
                         HelpNavigator.Topic, "5.V10-linking.html");
                     break;
-                case 9: // V10 validation page
+                case Tab.ValidationV10: // V10 validation page
                     System.Windows.Forms.Help.ShowHelp(null, AppDomain.CurrentDomain.BaseDirectory + "\\EPFDPrepare.chm",
                         HelpNavigator.Topic, "5.V10-validation.html");
                     break; 
@@ -1190,7 +1190,7 @@ namespace EPFDPrepare
             fileCreated = true;
             CanGoBack = true;
             CanContinue = true;
-            SelectedTab = 7;
+            SelectedTab = Tab.ScenariosV10;
             AdvanceToScenariosV10();
         }
 
