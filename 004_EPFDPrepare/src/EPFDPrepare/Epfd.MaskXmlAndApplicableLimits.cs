@@ -359,7 +359,7 @@ namespace EPFDPrepare
       // the call. The scenario variant resets the same list.
       Epfd.GlobalApplicableLimits = new List<Epfd.LimitTuple>();
 
-      IEnumerable<DataRow> ntcResult = DB.QueryFile_IENumerableWrapper(new Func<object[], string>(DB.GetNoticeDateRcv), file, out bool _, new object[] { working_ntc_id });
+      IEnumerable<DataRow> ntcResult = DB.QueryFile_IENumerableWrapper(DB.GetNoticeDateRcv, file, out bool _, working_ntc_id);
       DateTime d_rcv = DateTime.Now;
       // First() throws if the notice query returns no rows. A null d_rcv falls back to the current
       // time, so every limit already in force counts as applicable.
@@ -369,7 +369,7 @@ namespace EPFDPrepare
       ILookup<int, DataRow> freqsByGroup = null;
       Dictionary<(int, string, int), Epfd.LimitTuple> limitsByKey = new Dictionary<(int, string, int), Epfd.LimitTuple>();
       HashSet<(int, string, int, double, double, string)> addedLimits = new HashSet<(int, string, int, double, double, string)>();
-      foreach (DataRow grpRow in DB.QueryFile_IENumerableWrapper(new Func<object[], string>(DB.GetGrpIdsFromNotice), file, out bool _, new object[] { working_ntc_id }))
+      foreach (DataRow grpRow in DB.QueryFile_IENumerableWrapper(DB.GetGrpIdsFromNotice, file, out bool _, working_ntc_id))
       {
         string emi_rcp = grpRow.Field<string>("emi_rcp");
         int grp = grpRow.Field<int>("grp_id");
@@ -385,7 +385,7 @@ namespace EPFDPrepare
         // Frequencies for the whole notice are queried once, on the first group, and then looked
         // up by grp_id. A group with no frequency rows yields an empty sequence.
         if (freqsByGroup == null)
-          freqsByGroup = DB.QueryFile_IENumerableWrapper(new Func<object[], string>(DB.GetFreqsFromFreqForNotice), file, out bool _, new object[] { working_ntc_id }).ToLookup(f => f.Field<int>("grp_id"));
+          freqsByGroup = DB.QueryFile_IENumerableWrapper(DB.GetFreqsFromFreqForNotice, file, out bool _, working_ntc_id).ToLookup(f => f.Field<int>("grp_id"));
         using (IEnumerator<DataRow> enumerator = freqsByGroup[grp].GetEnumerator())
         {
           while (enumerator.MoveNext())
@@ -478,7 +478,7 @@ namespace EPFDPrepare
       // GlobalApplicableLimits has already been cleared at this point.
       if (limits_full == null)
         return limitTupleList;
-      IEnumerable<DataRow> ntcResult = DB.QueryFile_IENumerableWrapper(new Func<object[], string>(DB.GetNoticeDateRcv), file, out bool _, new object[] { working_ntc_id });
+      IEnumerable<DataRow> ntcResult = DB.QueryFile_IENumerableWrapper(DB.GetNoticeDateRcv, file, out bool _, working_ntc_id);
       DateTime d_rcv = DateTime.Now;
       // Unlike the group variant, an empty or null notice result is tolerated here: the current
       // time and a non-"N" notice are used instead.
@@ -565,12 +565,12 @@ namespace EPFDPrepare
       int working_ntc_id)
     {
       List<Epfd.LimitTuple> limitTupleList = new List<Epfd.LimitTuple>();
-      IEnumerable<DataRow> ntcResult = DB.QueryFile_IENumerableWrapper(new Func<object[], string>(DB.GetNoticeDateRcv), file, out bool _, new object[] { working_ntc_id });
+      IEnumerable<DataRow> ntcResult = DB.QueryFile_IENumerableWrapper(DB.GetNoticeDateRcv, file, out bool _, working_ntc_id);
       DateTime d_rcv = DateTime.Now;
       if (!ntcResult.First().IsNull("d_rcv"))
         d_rcv = ntcResult.First().Field<DateTime>("d_rcv");
       bool isNative = ntcResult.First().Field<string>("ntf_rsn").Equals("N");
-      foreach (DataRow grpRow in DB.QueryFile_IENumerableWrapper(new Func<object[], string>(DB.GetGrpIdsFromNotice), file, out bool _, new object[] { working_ntc_id }))
+      foreach (DataRow grpRow in DB.QueryFile_IENumerableWrapper(DB.GetGrpIdsFromNotice, file, out bool _, working_ntc_id))
       {
         string emi_rcp = grpRow.Field<string>("emi_rcp");
         int grp = grpRow.Field<int>("grp_id");
@@ -580,7 +580,7 @@ namespace EPFDPrepare
         // CreateApplicableGroupMasks.
         DateTime grpDate = grpRow.IsNull("d_prot_eff") ? (grpRow.IsNull("d_rcv") ? d_rcv : grpRow.Field<DateTime>("d_rcv")) : grpRow.Field<DateTime>("d_prot_eff");
         // Frequencies are queried per group here, not loaded once for the whole notice.
-        using (IEnumerator<DataRow> enumerator = DB.QueryFile_IENumerableWrapper(new Func<object[], string>(DB.GetFreqsFromFreq), file, out bool _, new object[] { grp }).GetEnumerator())
+        using (IEnumerator<DataRow> enumerator = DB.QueryFile_IENumerableWrapper(DB.GetFreqsFromFreq, file, out bool _, grp).GetEnumerator())
         {
           while (enumerator.MoveNext())
           {
