@@ -251,17 +251,17 @@ namespace EPFDPrepare
       // The steps are extract to a temp file, rewrite the ntc_id in the copy, store it under the
       // new id, and only then delete the mask stored under the old id, so a failed store leaves
       // the mask where it was.
-      if (Epfd.EPFD_Masks_Wrapper(ntc_id, mask_id, file, fileName, MaskOperation.Extract) != 0)
+      if (Epfd.EPFD_Masks_Wrapper(ntc_id, mask_id, file, fileName, MaskOperation.Extract) != stEpfdStatus.EPFD_OKAY)
         success = false;
       else
       {
         // -1.0 for both frequencies and a null ES id leave those attributes unchanged; only ntc_id
         // and mask_id are rewritten.
         Epfd.ModifyMask(fileName, new_ntc_id, (int) mask_id, -1.0, -1.0, new int?());
-        if (Epfd.EPFD_Masks_Wrapper((uint) new_ntc_id, mask_id, file, fileName, MaskOperation.Store) != 0)
+        if (Epfd.EPFD_Masks_Wrapper((uint) new_ntc_id, mask_id, file, fileName, MaskOperation.Store) != stEpfdStatus.EPFD_OKAY)
           success = false;
         // Storing under the same id has already replaced the mask, which must not be deleted then.
-        else if (new_ntc_id != ntc_id && Epfd.EPFD_Masks_Wrapper(ntc_id, mask_id, file, string.Empty, MaskOperation.Delete) != 0)
+        else if (new_ntc_id != ntc_id && Epfd.EPFD_Masks_Wrapper(ntc_id, mask_id, file, string.Empty, MaskOperation.Delete) != stEpfdStatus.EPFD_OKAY)
           success = false;
       }
       if (File.Exists(fileName))
