@@ -162,7 +162,7 @@ namespace EPFDPrepare
       }
       if (!limitRows.Any())
         maskItem._errors.Add(string.Format("Given frequency range of the mask - {0} MHz to {1} MHz and type - '{2}' does not correspond to any Article 22 limit (i.e. there are no limits for the given frequency range and transmission direction)", low_freq, high_freq, Epfd.MaskTypeName[type]));
-      maskItem.Reference_Bandwidth_kHz = new int?();
+      maskItem.Reference_Bandwidth_kHz = null;
       if (!string.IsNullOrEmpty(refBwText))
       {
         int refBw;
@@ -171,7 +171,7 @@ namespace EPFDPrepare
           maskItem._errors.Add("Reference bandwidth (in kHz) is not in valid numerical format");
           refBw = 0;
         }
-        maskItem.Reference_Bandwidth_kHz = new int?(refBw);
+        maskItem.Reference_Bandwidth_kHz = refBw;
         List<int> bandwidths = limitRows.Select(r => r.Field<int>("rf_band_wdth")).Distinct().ToList();
         // The bandwidth mismatch is reported only when some limit matched. A refBW that failed to
         // parse is compared as 0.
@@ -189,11 +189,11 @@ namespace EPFDPrepare
             if (!int.TryParse(esIdText, out esId))
             {
               maskItem._errors.Add("ES Id is not in valid numerical format");
-              maskItem.EsId = new int?();
+              maskItem.EsId = null;
             }
             else
             {
-              maskItem.EsId = new int?(esId);
+              maskItem.EsId = esId;
               // A negative ES_ID adds no warning.
               if (esId > -1)
                 maskItem._warnings.Add("ES_ID is greater that -1. Any ES_ID > -1 points to specific earth station in e_as_stn table of SRS data. In case typical earth station is used please correct ES_ID to -1");
@@ -257,7 +257,7 @@ namespace EPFDPrepare
       {
         // -1.0 for both frequencies and a null ES id leave those attributes unchanged; only ntc_id
         // and mask_id are rewritten.
-        Epfd.ModifyMask(fileName, new_ntc_id, (int) mask_id, -1.0, -1.0, new int?());
+        Epfd.ModifyMask(fileName, new_ntc_id, (int) mask_id, -1.0, -1.0, null);
         if (Epfd.EPFD_Masks_Wrapper((uint) new_ntc_id, mask_id, file, fileName, MaskOperation.Store) != stEpfdStatus.EPFD_OKAY)
           success = false;
         // Storing under the same id has already replaced the mask, which must not be deleted then.
