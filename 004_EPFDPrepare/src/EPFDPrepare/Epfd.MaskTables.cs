@@ -620,7 +620,7 @@ namespace EPFDPrepare
             if (lastMaskLink != null)
             {
                 // Short arithmetic; the sequence number wraps past 32767.
-                seq_no = (short)(lastMaskLink.seq_no + (short)1);
+                seq_no = (short)(lastMaskLink.seq_no + 1);
             }
 
             var mask_orbit = mask_lnk._mask_orbit;
@@ -667,7 +667,7 @@ namespace EPFDPrepare
                     seq_no = seq_no,
                     ntc_id = mask_lnk._NoticeID,
                     orb_id = (short) satOrbIdTuple.Item1,
-                    sat_orb_id = (short?) (satOrbIdTuple.Item2.HasValue ? satOrbIdTuple.Item2.Value : (int?) null),
+                    sat_orb_id = (short?) satOrbIdTuple.Item2,
                     mask_id = mask_lnk.MaskID,
                 };
 
