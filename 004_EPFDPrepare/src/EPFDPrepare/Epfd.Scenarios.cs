@@ -252,12 +252,10 @@ namespace EPFDPrepare
             // split into the appropriate direction
             DataRow[] allRows;
             IEnumerable<DataRow> allRowsEnum = DB.QueryFile_IENumerableWrapper(DB.GetAllGroups, dbFile, out isReadable, ntcId);
-            DataRow[] tmpAllRowsArr;
             if (allRowsEnum == null)
-                tmpAllRowsArr = null;
+                allRows = null;
             else
-                tmpAllRowsArr = allRowsEnum.ToArray();
-            allRows = tmpAllRowsArr;
+                allRows = allRowsEnum.ToArray();
             double? epMinElev = null;
             if (isReadable && allRows != null && limits != null)
             {
