@@ -33,11 +33,11 @@ namespace EPFDPrepare
                 // links count alike when testing exclusivity.
                 foreach (var maskLnktable in new Func<object[], string>[] { DB.GetScenarioAssignedMasksDown, DB.GetScenarioAssignedMasksUp })
                 {
-                    bool fileExists;
-                    var rowsEnumError = DB.QueryFile_IENumerableWrapper(maskLnktable, file, out fileExists, ntcId, s.ScenarioId);
+                    bool isReadable;
+                    var rowsEnum = DB.QueryFile_IENumerableWrapper(maskLnktable, file, out isReadable, ntcId, s.ScenarioId);
                     // A null enumeration is treated as no links, which leaves the set empty and
                     // marks the scenario as having missing orbits.
-                    var rows = (rowsEnumError == null) ? new List<DataRow>() : rowsEnumError.ToList();
+                    var rows = (rowsEnum == null) ? new List<DataRow>() : rowsEnum.ToList();
                     foreach (var r in rows)
                     {
                         int orb = r.IsNull("orb_id") ? -1 : r.GetIntField("orb_id");
@@ -181,9 +181,9 @@ namespace EPFDPrepare
         private static void ValidateScenarioMaskLinks(string file, int ntcId, ScenarioEdit s,
             Dictionary<int, MaskInfoLite> maskInfoById, int maskCount, HashSet<int> orbIds, V10ValidationGroup g)
         {
-            bool fileExists;
-            var downRows = DB.QueryFile_IENumerableWrapper(DB.GetScenarioAssignedMasksDown, file, out fileExists, ntcId, s.ScenarioId)?.ToList() ?? new List<DataRow>();
-            var upRows = DB.QueryFile_IENumerableWrapper(DB.GetScenarioAssignedMasksUp, file, out fileExists, ntcId, s.ScenarioId)?.ToList() ?? new List<DataRow>();
+            bool isReadable;
+            var downRows = DB.QueryFile_IENumerableWrapper(DB.GetScenarioAssignedMasksDown, file, out isReadable, ntcId, s.ScenarioId)?.ToList() ?? new List<DataRow>();
+            var upRows = DB.QueryFile_IENumerableWrapper(DB.GetScenarioAssignedMasksUp, file, out isReadable, ntcId, s.ScenarioId)?.ToList() ?? new List<DataRow>();
 
             // With no links at all only a warning is raised and the coverage checks below are
             // skipped, including the missing-mask errors.
