@@ -250,15 +250,15 @@ namespace EPFDPrepare
             foreach (KeyValuePair<int, List<int>> kp in EsToImport)
             {
                 pvm.Status = String.Format(@"Importing table e_as_stn for grp_id={0}", kp.Key);
-                foreach (int i1 in kp.Value)
+                foreach (int seqNo in kp.Value)
                 {
-                    String command = String.Format(@"INSERT INTO e_as_stn SELECT {0} FROM [MS Access;DATABASE={1}].e_as_stn WHERE grp_id={2} AND seq_no={3}", stf["e_as_stn"], source, kp.Key, i1);
+                    String command = String.Format(@"INSERT INTO e_as_stn SELECT {0} FROM [MS Access;DATABASE={1}].e_as_stn WHERE grp_id={2} AND seq_no={3}", stf["e_as_stn"], source, kp.Key, seqNo);
                     if (!(stf["e_as_stn"].Equals("*")))
                         command = String.Format(@"INSERT INTO e_as_stn ({0}) SELECT {1} FROM [MS Access;DATABASE={2}].e_as_stn WHERE grp_id={3} AND seq_no={4}",
-                            stf["e_as_stn"], stf["e_as_stn"], source, kp.Key, i1);
+                            stf["e_as_stn"], stf["e_as_stn"], source, kp.Key, seqNo);
                     if (!DB.ExecuteNonQueryNoParamWrapper(command, target))
                     {
-                        MessageBox.Show(String.Format(@"Error importing table e_as_stn. Possible cause - source database already contains existing record with the same grp_id={0} and seq_no={1}", kp.Key.ToString(), i1), "Error");
+                        MessageBox.Show(String.Format(@"Error importing table e_as_stn. Possible cause - source database already contains existing record with the same grp_id={0} and seq_no={1}", kp.Key.ToString(), seqNo), "Error");
                         return false;
                     }
                 }
@@ -407,17 +407,17 @@ namespace EPFDPrepare
         {
             MaskData = new List<MaskItemDetailed>();
             // get notices from secondary db, regardless of ntc_id
-            IEnumerable<DataRow> seleteds = DB.QueryFile_IENumerableWrapper(DB.GetAllMasks, File, out bool openOK, working_ntc_id);
+            IEnumerable<DataRow> allMasks = DB.QueryFile_IENumerableWrapper(DB.GetAllMasks, File, out bool openOK, working_ntc_id);
             if (!openOK) return [new ValErrorItem("Fatal", "Error opening mask database. Please, check if it is a correct mask database")];
             // A notice id of 0 means "use the notice of the first mask returned".
             if (working_ntc_id == 0)
             {
-                DataRow firstMask = seleteds.FirstOrDefault();
+                DataRow firstMask = allMasks.FirstOrDefault();
                 if (firstMask != null)
                     working_ntc_id = firstMask.Field<int>("ntc_id");
             }
             // get masks of selected notice ...
-            IEnumerable<DataRow> ntcMasks = seleteds.Where(r => r.Field<int>("ntc_id").Equals(working_ntc_id));
+            IEnumerable<DataRow> ntcMasks = allMasks.Where(r => r.Field<int>("ntc_id").Equals(working_ntc_id));
             // Masks are read lazily from the query result, so Count() walks the sequence here and
             // it is walked again in ReadMasksAsync.
             if (ntcMasks == null || ntcMasks.Count() == 0)
