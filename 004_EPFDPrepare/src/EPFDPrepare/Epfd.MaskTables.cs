@@ -480,13 +480,13 @@ namespace EPFDPrepare
 
         public static async Task<bool> SaveMaskData(string file, int ntc_id, bool isV10 = false)
         {
-            var res = new ProgressWaitWindow();
+            var progressWindow = new ProgressWaitWindow();
 
-            var tsk = SaveMaskDataAsync(res, file, ntc_id, isV10);
+            var tsk = SaveMaskDataAsync(progressWindow, file, ntc_id, isV10);
 
             // ShowDialog blocks until SaveMaskDataAsync closes the window. The task is started
             // first so that it can run while the dialog is open.
-            res.ShowDialog();
+            progressWindow.ShowDialog();
 
             await tsk;
 
