@@ -325,7 +325,7 @@ namespace EPFDPrepare
         public static void MethodUpdate(string file, int ntc_id, string method, float angle)
         {
             // User requested update so, send request to the dbaxwrapper and apply changes to the table
-            DbaxEpfdMethod eof = new DbaxEpfdMethod
+            DbaxEpfdMethod epfdMethod = new DbaxEpfdMethod
             {
                 f_x_zone = method,
                 x_zone = angle,
@@ -336,7 +336,7 @@ namespace EPFDPrepare
             string outfile = Path.GetTempFileName();
             try
             {
-                DB.LaunchDbax32Wrapper(new JsonTask { DbFile = file, OutFile = outfile, Req = RequestType.UpdateMethod, EpfdMethod = eof });
+                DB.LaunchDbax32Wrapper(new JsonTask { DbFile = file, OutFile = outfile, Req = RequestType.UpdateMethod, EpfdMethod = epfdMethod });
                 var retVal = JsonConvert.DeserializeObject<JsonQueryOut>(System.IO.File.ReadAllText(outfile));
                 if (!retVal.Success)
                     throw new Exception(retVal.Message);
