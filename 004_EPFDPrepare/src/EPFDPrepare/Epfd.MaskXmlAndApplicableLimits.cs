@@ -162,7 +162,7 @@ namespace EPFDPrepare
       }
       if (!limitRows.Any())
         maskItem._errors.Add(string.Format("Given frequency range of the mask - {0} MHz to {1} MHz and type - '{2}' does not correspond to any Article 22 limit (i.e. there are no limits for the given frequency range and transmission direction)", low_freq, high_freq, Epfd.MaskTypeName[type]));
-      maskItem.Reference_Bandwidth_kHz = new int?();
+      maskItem.Reference_Bandwidth_kHz = null;
       if (!string.IsNullOrEmpty(refBwText))
       {
         int refBw;
@@ -171,7 +171,7 @@ namespace EPFDPrepare
           maskItem._errors.Add("Reference bandwidth (in kHz) is not in valid numerical format");
           refBw = 0;
         }
-        maskItem.Reference_Bandwidth_kHz = new int?(refBw);
+        maskItem.Reference_Bandwidth_kHz = refBw;
         List<int> bandwidths = limitRows.Select(r => r.Field<int>("rf_band_wdth")).Distinct().ToList();
         // The bandwidth mismatch is reported only when some limit matched. A refBW that failed to
         // parse is compared as 0.
@@ -189,11 +189,11 @@ namespace EPFDPrepare
             if (!int.TryParse(esIdText, out esId))
             {
               maskItem._errors.Add("ES Id is not in valid numerical format");
-              maskItem.EsId = new int?();
+              maskItem.EsId = null;
             }
             else
             {
-              maskItem.EsId = new int?(esId);
+              maskItem.EsId = esId;
               // A negative ES_ID adds no warning.
               if (esId > -1)
                 maskItem._warnings.Add("ES_ID is greater that -1. Any ES_ID > -1 points to specific earth station in e_as_stn table of SRS data. In case typical earth station is used please correct ES_ID to -1");
@@ -251,17 +251,17 @@ namespace EPFDPrepare
       // The steps are extract to a temp file, rewrite the ntc_id in the copy, store it under the
       // new id, and only then delete the mask stored under the old id, so a failed store leaves
       // the mask where it was.
-      if (Epfd.EPFD_Masks_Wrapper(ntc_id, mask_id, file, fileName, MaskOperation.Extract) != 0)
+      if (Epfd.EPFD_Masks_Wrapper(ntc_id, mask_id, file, fileName, MaskOperation.Extract) != stEpfdStatus.EPFD_OKAY)
         success = false;
       else
       {
         // -1.0 for both frequencies and a null ES id leave those attributes unchanged; only ntc_id
         // and mask_id are rewritten.
-        Epfd.ModifyMask(fileName, new_ntc_id, (int) mask_id, -1.0, -1.0, new int?());
-        if (Epfd.EPFD_Masks_Wrapper((uint) new_ntc_id, mask_id, file, fileName, MaskOperation.Store) != 0)
+        Epfd.ModifyMask(fileName, new_ntc_id, (int) mask_id, -1.0, -1.0, null);
+        if (Epfd.EPFD_Masks_Wrapper((uint) new_ntc_id, mask_id, file, fileName, MaskOperation.Store) != stEpfdStatus.EPFD_OKAY)
           success = false;
         // Storing under the same id has already replaced the mask, which must not be deleted then.
-        else if (new_ntc_id != ntc_id && Epfd.EPFD_Masks_Wrapper(ntc_id, mask_id, file, string.Empty, MaskOperation.Delete) != 0)
+        else if (new_ntc_id != ntc_id && Epfd.EPFD_Masks_Wrapper(ntc_id, mask_id, file, string.Empty, MaskOperation.Delete) != stEpfdStatus.EPFD_OKAY)
           success = false;
       }
       if (File.Exists(fileName))
@@ -359,7 +359,7 @@ namespace EPFDPrepare
       // the call. The scenario variant resets the same list.
       Epfd.GlobalApplicableLimits = new List<Epfd.LimitTuple>();
 
-      IEnumerable<DataRow> ntcResult = DB.QueryFile_IENumerableWrapper(new Func<object[], string>(DB.GetNoticeDateRcv), file, out bool _, new object[] { working_ntc_id });
+      IEnumerable<DataRow> ntcResult = DB.QueryFile_IENumerableWrapper(DB.GetNoticeDateRcv, file, out bool _, working_ntc_id);
       DateTime d_rcv = DateTime.Now;
       // First() throws if the notice query returns no rows. A null d_rcv falls back to the current
       // time, so every limit already in force counts as applicable.
@@ -369,7 +369,7 @@ namespace EPFDPrepare
       ILookup<int, DataRow> freqsByGroup = null;
       Dictionary<(int, string, int), Epfd.LimitTuple> limitsByKey = new Dictionary<(int, string, int), Epfd.LimitTuple>();
       HashSet<(int, string, int, double, double, string)> addedLimits = new HashSet<(int, string, int, double, double, string)>();
-      foreach (DataRow grpRow in DB.QueryFile_IENumerableWrapper(new Func<object[], string>(DB.GetGrpIdsFromNotice), file, out bool _, new object[] { working_ntc_id }))
+      foreach (DataRow grpRow in DB.QueryFile_IENumerableWrapper(DB.GetGrpIdsFromNotice, file, out bool _, working_ntc_id))
       {
         string emi_rcp = grpRow.Field<string>("emi_rcp");
         int grp = grpRow.Field<int>("grp_id");
@@ -385,7 +385,7 @@ namespace EPFDPrepare
         // Frequencies for the whole notice are queried once, on the first group, and then looked
         // up by grp_id. A group with no frequency rows yields an empty sequence.
         if (freqsByGroup == null)
-          freqsByGroup = DB.QueryFile_IENumerableWrapper(new Func<object[], string>(DB.GetFreqsFromFreqForNotice), file, out bool _, new object[] { working_ntc_id }).ToLookup(f => f.Field<int>("grp_id"));
+          freqsByGroup = DB.QueryFile_IENumerableWrapper(DB.GetFreqsFromFreqForNotice, file, out bool _, working_ntc_id).ToLookup(f => f.Field<int>("grp_id"));
         using (IEnumerator<DataRow> enumerator = freqsByGroup[grp].GetEnumerator())
         {
           while (enumerator.MoveNext())
@@ -478,7 +478,7 @@ namespace EPFDPrepare
       // GlobalApplicableLimits has already been cleared at this point.
       if (limits_full == null)
         return limitTupleList;
-      IEnumerable<DataRow> ntcResult = DB.QueryFile_IENumerableWrapper(new Func<object[], string>(DB.GetNoticeDateRcv), file, out bool _, new object[] { working_ntc_id });
+      IEnumerable<DataRow> ntcResult = DB.QueryFile_IENumerableWrapper(DB.GetNoticeDateRcv, file, out bool _, working_ntc_id);
       DateTime d_rcv = DateTime.Now;
       // Unlike the group variant, an empty or null notice result is tolerated here: the current
       // time and a non-"N" notice are used instead.
@@ -565,12 +565,12 @@ namespace EPFDPrepare
       int working_ntc_id)
     {
       List<Epfd.LimitTuple> limitTupleList = new List<Epfd.LimitTuple>();
-      IEnumerable<DataRow> ntcResult = DB.QueryFile_IENumerableWrapper(new Func<object[], string>(DB.GetNoticeDateRcv), file, out bool _, new object[] { working_ntc_id });
+      IEnumerable<DataRow> ntcResult = DB.QueryFile_IENumerableWrapper(DB.GetNoticeDateRcv, file, out bool _, working_ntc_id);
       DateTime d_rcv = DateTime.Now;
       if (!ntcResult.First().IsNull("d_rcv"))
         d_rcv = ntcResult.First().Field<DateTime>("d_rcv");
       bool isNative = ntcResult.First().Field<string>("ntf_rsn").Equals("N");
-      foreach (DataRow grpRow in DB.QueryFile_IENumerableWrapper(new Func<object[], string>(DB.GetGrpIdsFromNotice), file, out bool _, new object[] { working_ntc_id }))
+      foreach (DataRow grpRow in DB.QueryFile_IENumerableWrapper(DB.GetGrpIdsFromNotice, file, out bool _, working_ntc_id))
       {
         string emi_rcp = grpRow.Field<string>("emi_rcp");
         int grp = grpRow.Field<int>("grp_id");
@@ -580,7 +580,7 @@ namespace EPFDPrepare
         // CreateApplicableGroupMasks.
         DateTime grpDate = grpRow.IsNull("d_prot_eff") ? (grpRow.IsNull("d_rcv") ? d_rcv : grpRow.Field<DateTime>("d_rcv")) : grpRow.Field<DateTime>("d_prot_eff");
         // Frequencies are queried per group here, not loaded once for the whole notice.
-        using (IEnumerator<DataRow> enumerator = DB.QueryFile_IENumerableWrapper(new Func<object[], string>(DB.GetFreqsFromFreq), file, out bool _, new object[] { grp }).GetEnumerator())
+        using (IEnumerator<DataRow> enumerator = DB.QueryFile_IENumerableWrapper(DB.GetFreqsFromFreq, file, out bool _, grp).GetEnumerator())
         {
           while (enumerator.MoveNext())
           {
