@@ -6,7 +6,7 @@ using System.Windows.Threading;
 namespace EPFDPrepare
 {
 	/// <summary>
-	/// Interaction logic for MaskOrbitPerSat.CopyToPlane.xaml
+	/// Interaction logic for MaskOrbitPerSatCopy.xaml
 	/// </summary>
 	public partial class MaskOrbitPerSatCopy
 	{
