@@ -82,8 +82,7 @@ namespace EPFDPrepare
 
                 foreach (var pair in _masks)
                 {
-                    var newline = AddFromMask(_alias[pair.Key], pair.Value, 0.5);
-                    SeriesCollection.Add(newline);
+                    SeriesCollection.Add(AddFromMask(_alias[pair.Key], pair.Value, 0.5));
                 }
                 // The combined line is drawn only from two masks on, since with one mask it is
                 // that mask itself. Its thicker stroke sets it apart.
@@ -144,7 +143,7 @@ namespace EPFDPrepare
             if (values.Any() && values.Last() != current)
                 values.Add(current);
 
-            var thisPoint = new LineSeries
+            return new LineSeries
             {
                 Configuration = new CartesianMapper<Point>()
                     .X(point => point.X)
@@ -157,8 +156,6 @@ namespace EPFDPrepare
                 Fill = new SolidColorBrush(Colors.Transparent),
                 PointGeometry = null
             };
-
-            return thisPoint;
         }
 		public CombineEirpMasksViewModel() : base()
         {
