@@ -82,20 +82,20 @@ namespace EPFDPrepare
 
                 foreach (var pair in _masks)
                 {
-                    SeriesCollection.Add(AddFromMask(_alias[pair.Key], pair.Value, 0.5));
+                    SeriesCollection.Add(SeriesFromMask(_alias[pair.Key], pair.Value, 0.5));
                 }
                 // The combined line is drawn only from two masks on, since with one mask it is
                 // that mask itself. Its thicker stroke sets it apart.
                 if (_masks.Count > 1)
                 {
-                    SeriesCollection.Add(AddFromMask("Combined", _combinedMask, 2));
+                    SeriesCollection.Add(SeriesFromMask("Combined", _combinedMask, 2));
                 }
             });
             OnPropertyChanged(nameof(SeriesCollection));
             OnPropertyChanged(nameof(SeparatorStep));
         }
 
-        private LineSeries AddFromMask(string title, MaskUtils.MaskEIRPEarth mask, double thickness)
+        private LineSeries SeriesFromMask(string title, MaskUtils.MaskEIRPEarth mask, double thickness)
         {
             //Find nearest latitude
             double lat = double.NaN;
