@@ -127,8 +127,7 @@ namespace EPFDPrepare
                         .GroupBy(kv =>
                         {
                             // canonical signature for this list
-                            var sig = kv.Value.OrderBy(s => s).ToList().ToRangeString();
-                            return sig;
+                            return kv.Value.OrderBy(s => s).ToList().ToRangeString();
                         })
                         .OrderBy(g => g.Min(kv => kv.Key)))  // order groups by smallest key
                     {
