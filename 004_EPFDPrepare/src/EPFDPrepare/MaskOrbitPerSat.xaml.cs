@@ -143,20 +143,20 @@ namespace EPFDPrepare
             // inside the loop below.
             var current_sats = sats.Where(r => r.OrbitID.Equals(OrbitID));
 
-            foreach (OrbitSelection orbitID in mcopy.vm.OrbitsList)
+            foreach (OrbitSelection targetPlane in mcopy.vm.OrbitsList)
             {
-                if (orbitID.Checked)
+                if (targetPlane.Checked)
                 {
-                    var source_sats = sats.Where(r => r.OrbitID.Equals(orbitID.orb_id));
+                    var target_sats = sats.Where(r => r.OrbitID.Equals(targetPlane.orb_id));
                     // Satellites are matched by SatID, so copying needs equal counts; a plane with
                     // a different count is reported and skipped while the rest still get the copy.
-                    if (current_sats.Count() != source_sats.Count())
+                    if (current_sats.Count() != target_sats.Count())
                     {
-                        MessageBox.Show(string.Format("Orbital planes {0} and {1} have different number of satellites. No copy is possible to orbital plane {2}.", OrbitID, orbitID.orb_id, orbitID.orb_id), "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                        MessageBox.Show(string.Format("Orbital planes {0} and {1} have different number of satellites. No copy is possible to orbital plane {2}.", OrbitID, targetPlane.orb_id, targetPlane.orb_id), "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
                         continue;
                     }
 
-                    foreach (SatTableItem target in source_sats)
+                    foreach (SatTableItem target in target_sats)
                     {
                         // First() throws if a SatID in the target plane has no counterpart in the
                         // current plane, even when the counts match.
