@@ -300,33 +300,33 @@ namespace EPFDPrepare
                 var orbitRows = sats.Where(r => r.OrbitID == row.OrbitID);
                 int totalOrbit = row.ExistingSatCount;
 
-                List<int> OrbSatsComplete2 = new List<int>();
+                List<int> assignedSats = new List<int>();
                 foreach (int sat in row.Satellites())
                 {
                     // First() throws if a satellite of the plane has no row in the grid list.
                     if (orbitRows.Where(r => r.SatID.Equals(sat)).First().Assigned)
-                        OrbSatsComplete2.Add(sat);
+                        assignedSats.Add(sat);
                 }
 
                 // A plane with zero existing satellites is never treated as complete, since 0 of 0
                 // would otherwise count as full. For example, 5 of 5 assigned makes it complete,
                 // while 3 of 5 stores the list of those 3.
-                if ((totalOrbit > 0) && (OrbSatsComplete2.Count == totalOrbit))
+                if ((totalOrbit > 0) && (assignedSats.Count == totalOrbit))
                 {
                     OrbSatsComplete.Add(row.OrbitID);
                     if (maskItem._mask_orbit.OrbitsSatsSelected.ContainsKey(row.OrbitID))
                         maskItem._mask_orbit.OrbitsSatsSelected.Remove(row.OrbitID);
                 }
-                else if (OrbSatsComplete2.Count > 0)
+                else if (assignedSats.Count > 0)
                 {
                     if (maskItem._mask_orbit.OrbitsSatsSelected.ContainsKey(row.OrbitID))
-                        maskItem._mask_orbit.OrbitsSatsSelected[row.OrbitID] = new List<int>(OrbSatsComplete2);
+                        maskItem._mask_orbit.OrbitsSatsSelected[row.OrbitID] = new List<int>(assignedSats);
                     else
-                        maskItem._mask_orbit.OrbitsSatsSelected.Add(row.OrbitID, new List<int>(OrbSatsComplete2));
+                        maskItem._mask_orbit.OrbitsSatsSelected.Add(row.OrbitID, new List<int>(assignedSats));
                 }
                 else
                 {
-                    if (OrbSatsComplete2.Count == 0 && maskItem._mask_orbit.OrbitsSatsSelected.ContainsKey(row.OrbitID))
+                    if (assignedSats.Count == 0 && maskItem._mask_orbit.OrbitsSatsSelected.ContainsKey(row.OrbitID))
                         maskItem._mask_orbit.OrbitsSatsSelected.Remove(row.OrbitID);
                 }
             }
