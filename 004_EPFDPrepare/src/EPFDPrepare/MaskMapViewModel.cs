@@ -217,7 +217,7 @@ namespace EPFDPrepare
 					firstOrbit, lastOrbit, rows.Count, allOrbits.Count);
 
 			// This counts plane rows, not satellites; it sets the grid height.
-			int satCount = rows.Count;
+			int rowCount = rows.Count;
 			int maxSatNumber = rows.Count == 0 ? 0 : rows.Max(o => o.SatNumber);
 			// Keeps at least one column so the grid and the step loop never work with zero width.
 			if (maxSatNumber < 1)
@@ -248,7 +248,7 @@ namespace EPFDPrepare
 						int gap = cell + 6;
 						int legendHeight = 26;
 						int gridWidth = maxSatNumber * satCellSize;
-						int gridHeight = satCount * cell;
+						int gridHeight = rowCount * cell;
 						int legendWidth = 132 // the four swatches and the gaps between the labels
 							+ (int)Math.Ceiling(mgfx.MeasureString("not assigned", labelFont).Width)
 							+ (int)Math.Ceiling(mgfx.MeasureString("mask ID", labelFont).Width)
@@ -331,7 +331,7 @@ namespace EPFDPrepare
 									}
 
 									// One row per visible orbital plane, labelled with its orbit number.
-									for (int r = 0; r < satCount; r++)
+									for (int r = 0; r < rowCount; r++)
 									{
 										OrbitItem orbit = rows[r];
 										int rowTop = gridTop + r * cell;
