@@ -261,10 +261,10 @@ namespace EPFDPrepare
 
 						// Only every numberStep-th satellite number is drawn, so that the numbers don't overlap.
 						int numberStep = 1;
-						int test = (int)Math.Ceiling(mgfx.MeasureString(maxSatNumber.ToString(), labelFont).Width);
+						int satNumberWidth = (int)Math.Ceiling(mgfx.MeasureString(maxSatNumber.ToString(), labelFont).Width);
 						// Example: 18 px cells and a 20 px wide number need 18 * step >= 24, so
 						// step becomes 2 and every other number is drawn.
-						while (satCellSize * numberStep < test + 4)
+						while (satCellSize * numberStep < satNumberWidth + 4)
 						{
 							numberStep++;
 						}
