@@ -591,13 +591,13 @@ namespace EPFDPrepare
                         TypeOfPfdMask = row.Field<string>("f_mask_type"),
                     };
                     vm.ChangeStatus(string.Format("Reading mask {0} ({1} of {2})", mask.MaskId, ++count, rows.Count));
-                    string maskFile = Epfd.GetTempFileName("xml");
+                    string xmlFile = Epfd.GetTempFileName("xml");
                     try
                     {
-                        var err = Epfd.EPFD_Masks_Wrapper((uint)mask.NoticeId, (uint)mask.MaskId, tempMaskFile, maskFile, MaskOperation.Extract);
+                        var err = Epfd.EPFD_Masks_Wrapper((uint)mask.NoticeId, (uint)mask.MaskId, tempMaskFile, xmlFile, MaskOperation.Extract);
                         if (err == stEpfdStatus.EPFD_OKAY)
                         {
-                            var (freq_min, freq_max) = Epfd.GetMaskFrequencies(maskFile);
+                            var (freq_min, freq_max) = Epfd.GetMaskFrequencies(xmlFile);
                             mask.FreqMin = freq_min;
                             mask.FreqMax = freq_max;
                         }
@@ -612,7 +612,7 @@ namespace EPFDPrepare
                     {
                         // The temporary file is deleted even if extraction or frequency parsing
                         // throws.
-                        WrapperUtils.SafeDelete(maskFile);
+                        WrapperUtils.SafeDelete(xmlFile);
                     }
                     lst.Add(mask);
                 }
