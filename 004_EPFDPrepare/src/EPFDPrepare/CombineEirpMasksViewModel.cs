@@ -82,21 +82,20 @@ namespace EPFDPrepare
 
                 foreach (var pair in _masks)
                 {
-                    var newline = AddFromMask(_alias[pair.Key], pair.Value, 0.5);
-                    SeriesCollection.Add(newline);
+                    SeriesCollection.Add(SeriesFromMask(_alias[pair.Key], pair.Value, 0.5));
                 }
                 // The combined line is drawn only from two masks on, since with one mask it is
                 // that mask itself. Its thicker stroke sets it apart.
                 if (_masks.Count > 1)
                 {
-                    SeriesCollection.Add(AddFromMask("Combined", _combinedMask, 2));
+                    SeriesCollection.Add(SeriesFromMask("Combined", _combinedMask, 2));
                 }
             });
             OnPropertyChanged(nameof(SeriesCollection));
             OnPropertyChanged(nameof(SeparatorStep));
         }
 
-        private LineSeries AddFromMask(string title, MaskUtils.MaskEIRPEarth mask, double thickness)
+        private LineSeries SeriesFromMask(string title, MaskUtils.MaskEIRPEarth mask, double thickness)
         {
             //Find nearest latitude
             double lat = double.NaN;
@@ -144,7 +143,7 @@ namespace EPFDPrepare
             if (values.Any() && values.Last() != current)
                 values.Add(current);
 
-            var thisPoint = new LineSeries
+            return new LineSeries
             {
                 Configuration = new CartesianMapper<Point>()
                     .X(point => point.X)
@@ -157,8 +156,6 @@ namespace EPFDPrepare
                 Fill = new SolidColorBrush(Colors.Transparent),
                 PointGeometry = null
             };
-
-            return thisPoint;
         }
 		public CombineEirpMasksViewModel() : base()
         {
