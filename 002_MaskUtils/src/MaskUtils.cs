@@ -24,7 +24,7 @@ namespace MaskUtils
         /// </summary>
         /// <param name="file"></param>
         /// <returns></returns>
-        public static MaskEIRPEarth ReadEiepEsMaskFile(string file)
+        public static MaskEIRPEarth ReadEirpEsMaskFile(string file)
         {
             // The constructor sets ES_ID to -1 and refBW to 40 before the file fields overwrite
             // them.

@@ -55,7 +55,7 @@ namespace MaskUtils.Tests
         public static MaskEIRPEarth EsMask()
         {
             EirpEs xml = new EirpEs { ntc_id = 1, eirp_mask_es = new EirpEsHead { mask_id = 7, ES_ID = 3, by_a = EirpRows() } };
-            return Read(xml, MaskUtils.ReadEiepEsMaskFile);
+            return Read(xml, MaskUtils.ReadEirpEsMaskFile);
         }
 
         /// <summary>

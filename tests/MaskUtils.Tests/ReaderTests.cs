@@ -6,7 +6,7 @@ namespace MaskUtils.Tests
     public class ReaderTests
     {
         [Fact]
-        public void ReadEiepEsMaskFile_ReadsHeadAndLooksUp()
+        public void ReadEirpEsMaskFile_ReadsHeadAndLooksUp()
         {
             MaskEIRPEarth mask = MaskFiles.EsMask();
 

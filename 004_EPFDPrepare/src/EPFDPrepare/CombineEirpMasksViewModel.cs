@@ -238,7 +238,7 @@ namespace EPFDPrepare
 
             try
             {
-                _currentMask = MaskUtils.MaskUtils.ReadEiepEsMaskFile(fileDialogViewModel.FileName);
+                _currentMask = MaskUtils.MaskUtils.ReadEirpEsMaskFile(fileDialogViewModel.FileName);
             }
             catch (Exception e)
             {
@@ -276,7 +276,7 @@ namespace EPFDPrepare
             {
                 // The combined mask is read again from the first file, so merges leave the masks
                 // added unchanged.
-                _combinedMask = MaskUtils.MaskUtils.ReadEiepEsMaskFile(fileDialogViewModel.FileName);
+                _combinedMask = MaskUtils.MaskUtils.ReadEirpEsMaskFile(fileDialogViewModel.FileName);
             }
             else
             {
