@@ -2,7 +2,7 @@ using Xunit;
 
 namespace EPFDPrepare.Tests
 {
-    /// <summary>Job E1: a notice id changed in an SRS database (ChangeNtcID's Change → Operations.ChangeNotice).</summary>
+    /// <summary>A notice id changed in an SRS database (ChangeNtcID's Change → Operations.ChangeNotice).</summary>
     public class NoticeChangeTests
     {
         [Fact]

@@ -3,7 +3,7 @@ using Xunit;
 namespace EPFDPrepare.Tests
 {
     /// <summary>
-    /// Job B5d ("Save links" checks masks against each other through OrbitMask.Intersects): the
+    /// "Save links" checks masks against each other through OrbitMask.Intersects; the
     /// union is built in a copy, so each mask keeps its own satellites.
     /// </summary>
     public class OrbitMaskTests

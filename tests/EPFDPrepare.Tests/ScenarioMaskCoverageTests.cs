@@ -4,7 +4,7 @@ using Xunit;
 namespace EPFDPrepare.Tests
 {
     /// <summary>
-    /// Job B6 (v10 validation, mask links): the part of a scenario's range that its linked masks
+    /// V10 validation of mask links: the part of a scenario's range that its linked masks
     /// leave uncovered (Epfd.ValidateScenarioMaskStatus, through FreqRanges). The limits are not
     /// loaded here, so the whole scenario range must be covered.
     /// </summary>
