@@ -8,7 +8,7 @@ using Xunit;
 
 namespace EPFDResultsView.Tests
 {
-    /// <summary>The jobs of Result, called as Form1 calls them.</summary>
+    /// <summary>Result, called as Form1 calls it.</summary>
     public class ResultTests
     {
         [Fact]
